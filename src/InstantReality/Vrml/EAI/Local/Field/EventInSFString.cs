@@ -1,0 +1,87 @@
+using System;
+using System.Runtime.InteropServices;
+using Vrml;
+using Vrml.EAI;
+using Vrml.EAI.Field;
+
+namespace InstantReality.Vrml.EAI.Local.Field {
+	/// <summary>
+	/// <see cref="Vrml.EAI.Field.EventInSFString"/> implementation.
+	/// </summary>
+	internal sealed class EventInSFString :
+		global::Vrml.EAI.Field.EventInSFString, IDisposable {
+		private InternalNode node_ = null;
+		/// <summary>
+		/// Native field handle. IntPtr.Zero marks a disposed event, and every member checks it
+		/// first.
+		/// </summary>
+		private IntPtr field_ = IntPtr.Zero;
+
+		#region internal
+
+		internal EventInSFString(
+			InternalNode node, IntPtr field) {
+			this.node_ = node;
+			this.field_ = field;
+		}
+
+		[DllImport("dotNET_link", EntryPoint = "dotNet_SFString_SetValue", CharSet = CharSet.Unicode, CallingConvention = CallingConvention.Cdecl)]
+		private static extern void internal_SetValue(
+			IntPtr field, string value);
+		#endregion
+
+		#region Implementation of IDisposable
+
+		/// <summary>
+		/// Only managed references are cleared and the handle zeroed. Later calls throw
+		/// InvalidEventInException.
+		/// </summary>
+		public void Dispose() {
+			this.userData_ = null;
+			this.node_ = null;
+			this.field_ = IntPtr.Zero;
+		}
+
+		#endregion
+
+		#region EventIn
+
+		private object userData_ = null;
+
+		/// <seealso cref="Vrml.EAI.Field.EventIn.UserData"/>
+		public override object UserData {
+			get {
+				if (this.field_ == IntPtr.Zero) {
+					throw new InvalidEventInException();
+				}
+				return this.userData_;
+			}
+			set {
+				if (this.field_ == IntPtr.Zero) {
+					throw new InvalidEventInException();
+				}
+				this.userData_ = value;
+			}
+		}
+
+		#endregion
+
+		#region EventIn SFString
+
+		/// <seealso cref="Vrml.EAI.Field.EventInSFString.SetValue"/>
+		public override void SetValue(
+			System.String value) {
+			if (field_ == IntPtr.Zero) {
+				throw new InvalidEventInException();
+			}
+			// Null is rejected before marshalling, while an empty string is allowed.
+			// CharSet.Unicode passes the text to the library as UTF-16.
+			if (value == null) {
+				throw new NullReferenceException("value");
+			}
+
+			internal_SetValue(field_, value);
+		}
+		#endregion
+	}
+}
