@@ -17,7 +17,7 @@ using System.IO;
 //
 // - unregisterNode
 //    SETS: requestID_++ requestID_
-//    SENDS: HandleEvent(HandleType.DISPOSE_NODE) -> requestID, nodeHandle
+//    SENDS: HandleEvent(HandleEvent.TYPE_UNREGISTER_NODE) -> requestID, nodeHandle
 //
 // - registerField
 //    SETS: requestID_++ requestID_
@@ -26,7 +26,7 @@ using System.IO;
 //
 // - unregisterField
 //    SETS: requestID_++ requestID_
-//    SENDS: HandleEvent(HandleType.DISPOSE_FIELD) -> requestID, fieldHandle
+//    SENDS: HandleEvent(HandleEvent.TYPE_UNREGISTER_FIELD) -> requestID, fieldHandle
 
 namespace InstantReality.AEI {
 
@@ -224,7 +224,7 @@ namespace InstantReality.AEI {
 	/// </summary>
 	public void UnregisterNode (int handle) {
     
-	    HandleEvent req = new HandleEvent (CreateRequestID (), HandleType.DISPOSE_NODE, handle);
+	    HandleEvent req = new HandleEvent (CreateRequestID (), HandleEvent.TYPE_UNREGISTER_NODE, handle);
 	    req.Send (stream_);
 	}
     
@@ -249,7 +249,7 @@ namespace InstantReality.AEI {
 	/// </summary>
 	public void UnregisterField (int handle) {
     
-	    HandleEvent req = new HandleEvent (CreateRequestID (), HandleType.DISPOSE_FIELD, handle);
+	    HandleEvent req = new HandleEvent (CreateRequestID (), HandleEvent.TYPE_UNREGISTER_FIELD, handle);
 	    req.Send (stream_);
 	}
 

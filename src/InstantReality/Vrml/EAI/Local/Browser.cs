@@ -114,6 +114,34 @@ namespace InstantReality.Vrml.EAI.Local
 			IntPtr listener);												///< unregister callback
 
 		/// <summary>
+		/// Field type codes the native field lookups report; the same numbers as
+		/// Vrml.EAI.Field.BaseField's.
+		/// </summary>
+		internal enum FieldTypes
+		{
+			SFBool = global::Vrml.EAI.Field.BaseField.SFBool,
+			SFColor = global::Vrml.EAI.Field.BaseField.SFColor,
+			SFFloat = global::Vrml.EAI.Field.BaseField.SFFloat,
+			SFImage = global::Vrml.EAI.Field.BaseField.SFImage,
+			SFInt32 = global::Vrml.EAI.Field.BaseField.SFInt32,
+			SFNode = global::Vrml.EAI.Field.BaseField.SFNode,
+			SFRotation = global::Vrml.EAI.Field.BaseField.SFRotation,
+			SFString = global::Vrml.EAI.Field.BaseField.SFString,
+			SFTime = global::Vrml.EAI.Field.BaseField.SFTime,
+			SFVec2f = global::Vrml.EAI.Field.BaseField.SFVec2f,
+			SFVec3f = global::Vrml.EAI.Field.BaseField.SFVec3f,
+			MFColor = global::Vrml.EAI.Field.BaseField.MFColor,
+			MFFloat = global::Vrml.EAI.Field.BaseField.MFFloat,
+			MFInt32 = global::Vrml.EAI.Field.BaseField.MFInt32,
+			MFNode = global::Vrml.EAI.Field.BaseField.MFNode,
+			MFRotation = global::Vrml.EAI.Field.BaseField.MFRotation,
+			MFString = global::Vrml.EAI.Field.BaseField.MFString,
+			MFTime = global::Vrml.EAI.Field.BaseField.MFTime,
+			MFVec2f = global::Vrml.EAI.Field.BaseField.MFVec2f,
+			MFVec3f = global::Vrml.EAI.Field.BaseField.MFVec3f,
+		}
+
+		/// <summary>
 		/// Maps a native node pointer to the one InternalNode shared by all wrappers of that
 		/// pointer. It is created lazily by AcquireNode and emptied on Dispose.
 		/// </summary>
@@ -129,7 +157,7 @@ namespace InstantReality.Vrml.EAI.Local
 		/// The Name property contains the name or type of the VRML browser
 		/// in which the current world is loaded.
 		/// </summary>
-		public override string Name{
+		public string Name{
 			get {
 				if(browser_ == IntPtr.Zero) {
 					throw new InvalidBrowserException();
@@ -151,7 +179,7 @@ namespace InstantReality.Vrml.EAI.Local
 		/// The Version property contains the version number of the VRML browser
 		/// in which the current world is loaded.
 		/// </summary>
-		public override string Version{
+		public string Version{
 			get{
 				if(browser_ == IntPtr.Zero) {
 					throw new InvalidBrowserException();
@@ -171,7 +199,7 @@ namespace InstantReality.Vrml.EAI.Local
 		/// The CurrentSpeed property contains the scene's rendering speed (meters/second)
 		/// as measured by the VRML browser.
 		/// </summary>
-		public override float CurrentSpeed{
+		public float CurrentSpeed{
 			get{
 				if(browser_ == IntPtr.Zero) {
 					throw new InvalidBrowserException();
@@ -185,7 +213,7 @@ namespace InstantReality.Vrml.EAI.Local
 		/// The CurrentFrameRate property contains the number of frames per second that
 		/// the VRML browser paints.
 		/// </summary>
-		public override float CurrentFrameRate{
+		public float CurrentFrameRate{
 			get{
 				if(browser_ == IntPtr.Zero) {
 					throw new InvalidBrowserException();
@@ -200,7 +228,7 @@ namespace InstantReality.Vrml.EAI.Local
 		/// The WorldURL property contains the URL of the VRML file that is currently
 		/// loaded or an empty string if the world URL is unknown.
 		/// </summary>
-		public override string WorldURL{
+		public string WorldURL{
 			get{
 				if(browser_ == IntPtr.Zero) {
 					throw new InvalidBrowserException();
@@ -218,7 +246,7 @@ namespace InstantReality.Vrml.EAI.Local
 		/// <summary>
 		/// The Description property sets the window title of the VRML browser.
 		/// </summary>
-		public override string Description{
+		public string Description{
 			set{
 				if(browser_ == IntPtr.Zero) {
 					throw new InvalidBrowserException();
@@ -236,7 +264,7 @@ namespace InstantReality.Vrml.EAI.Local
 		/// <summary>
 		/// Occurs when the VRML browser raises an event.
 		/// </summary>
-		public override event BrowserEventHandler BrowserEvent
+		public event BrowserEventHandler BrowserEvent
 		{
 			add{
 				if(browser_ == IntPtr.Zero) {
@@ -359,7 +387,7 @@ namespace InstantReality.Vrml.EAI.Local
 		/// <summary>
 		/// The ReplaceWorld method loads an array of nodes and discards the current scene.
 		/// </summary>
-		public override void ReplaceWorld(
+		public void ReplaceWorld(
 			global::Vrml.EAI.Node[] nodes)
 		{
 			try{
@@ -403,7 +431,7 @@ namespace InstantReality.Vrml.EAI.Local
 		/// <summary>
 		/// The LoadURL method loads a VRML world from the list of possible URLs.
 		/// </summary>
-		public override void LoadURL(
+		public void LoadURL(
 			string[] url,
 			string[] parameter)
 		{
@@ -439,7 +467,7 @@ namespace InstantReality.Vrml.EAI.Local
 		/// <summary>
 		/// The CreateVrmlFromString method creates new VRML nodes from the contents of a string.
 		/// </summary>
-		public override global::Vrml.EAI.Node[] CreateVrmlFromString(
+		public global::Vrml.EAI.Node[] CreateVrmlFromString(
 			string vrmlString)
 		{
 			if(browser_ == IntPtr.Zero) {
@@ -479,7 +507,7 @@ namespace InstantReality.Vrml.EAI.Local
 		/// <summary>
 		/// The CreateVrmlFromURL method creates new VRML nodes from the contents of a file demanded via URL. 
 		/// </summary>
-		public override void CreateVrmlFromURL(
+		public void CreateVrmlFromURL(
 			string[] url,
 			global::Vrml.EAI.Node node,
 			string eventIn)
@@ -529,7 +557,7 @@ namespace InstantReality.Vrml.EAI.Local
 		/// <summary>
 		/// The GetNode method returns the node with the specified name.
 		/// </summary>
-		public override global::Vrml.EAI.Node GetNode(
+		public global::Vrml.EAI.Node GetNode(
 			string nodeName)
 		{
 			if(browser_ == IntPtr.Zero) {
@@ -554,7 +582,7 @@ namespace InstantReality.Vrml.EAI.Local
 		/// <summary>
 		/// The AddRoute method creates a route between two VRML event variables. 
 		/// </summary>
-		public override void AddRoute(
+		public void AddRoute(
 			global::Vrml.EAI.Node fromNode,
 			string eventOut,
 			global::Vrml.EAI.Node toNode,
@@ -604,7 +632,7 @@ namespace InstantReality.Vrml.EAI.Local
 		/// <summary>
 		/// The DeleteRoute method deletes a route between two VRML event variables.
 		/// </summary>
-		public override void DeleteRoute(
+		public void DeleteRoute(
 			global::Vrml.EAI.Node fromNode,
 			string eventOut,
 			global::Vrml.EAI.Node toNode,
@@ -654,7 +682,7 @@ namespace InstantReality.Vrml.EAI.Local
 		/// <summary>
 		/// The BeginUpdate method only checks that the VRML browser is still valid.
 		/// </summary>
-		public override void BeginUpdate()
+		public void BeginUpdate()
 		{
 			// Updates are not batched. This and EndUpdate only check that the browser is still
 			// valid.
@@ -666,7 +694,7 @@ namespace InstantReality.Vrml.EAI.Local
 		/// <summary>
 		/// The EndUpdate method only checks that the VRML browser is still valid.
 		/// </summary>
-		public override void EndUpdate()
+		public void EndUpdate()
 		{
 			if(browser_ == IntPtr.Zero) {
 				throw new InvalidBrowserException();
@@ -689,7 +717,7 @@ namespace InstantReality.Vrml.EAI.Local
 		/// The AddBrowserDelegate method adds a method to receive VRML Browser Events.
 		/// </summary>
 		[Obsolete]
-		public override void AddBrowserDelegate(
+		public void AddBrowserDelegate(
 			BrowserDelegate browserDelegate)
 		{
 			if(browser_ == IntPtr.Zero) {
@@ -714,7 +742,7 @@ namespace InstantReality.Vrml.EAI.Local
 		/// The RemoveBrowserDelegate method removes a callback method that receives VRML Browser Events.
 		/// </summary>
 		[Obsolete]
-		public override void RemoveBrowserDelegate(
+		public void RemoveBrowserDelegate(
 			BrowserDelegate browserDelegate)
 		{
 			if(browser_ == IntPtr.Zero) {

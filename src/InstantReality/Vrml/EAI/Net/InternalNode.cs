@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using Vrml.EAI;
 using Vrml.EAI.Field;
+using DataType = Vrml.EAI.Field.BaseField;
 
 namespace InstantReality.Vrml.EAI.Net {
 // class InternalNode
@@ -33,7 +34,7 @@ internal sealed class InternalNode {
 	    // On a cache miss this call goes over the network to the viewer. A returned handle of zero
 	    // means the node has no such field.
 	    reply = browser_.RegisterField(handle_, name,
-					   (int)FieldAccess.EventIn);
+					   InstantReality.AEI.RegisterFieldRequest.EVENTIN);
 	    if (reply.Handle==0) {
 		throw new InvalidEventInException
 		    ("Node of type \""+type_+"\" does not have an EventIn \""
@@ -138,7 +139,7 @@ internal sealed class InternalNode {
 	    // An exposed field answers to both "x" and "set_x". Both keys hold the same object, so a
 	    // later lookup by the other name needs no round trip. For example, "set_color" also caches
 	    // "color".
-	    if (reply.AccessType==(int)FieldAccess.EventInOut) {
+	    if (reply.AccessType==InstantReality.AEI.RegisterFieldReply.INPUT_OUTPUT) {
 		if (name.StartsWith("set_")) {
 		    eventInCache_[name.Substring(4)] = res;
 		} else {
@@ -165,7 +166,7 @@ internal sealed class InternalNode {
 		if (res!=null) { return res; }
 	    }
 	    reply = browser_.RegisterField(handle_, name,
-					   (int)FieldAccess.EventOut);
+					   InstantReality.AEI.RegisterFieldRequest.EVENTOUT);
 	    if (reply.Handle==0) {
 		throw new InvalidEventOutException
 		    ("Node of type \""+type_+"\" does not have an EventOut \""
@@ -267,7 +268,7 @@ internal sealed class InternalNode {
 	    eventOutCache_[name] = res;
 	    // For an exposed field, "x" and "x_changed" share one entry. For example, "color_changed"
 	    // also caches "color", after dropping the 8-character suffix.
-	    if (reply.AccessType==(int)FieldAccess.EventInOut) {
+	    if (reply.AccessType==InstantReality.AEI.RegisterFieldReply.INPUT_OUTPUT) {
 		if (name.EndsWith("_changed")) {
 		    eventOutCache_[name.Substring(0,name.Length-8)] = res;
 		} else {

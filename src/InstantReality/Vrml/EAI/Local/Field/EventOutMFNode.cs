@@ -247,7 +247,7 @@ namespace InstantReality.Vrml.EAI.Local.Field
         /// Fills the first count slots of result. result must hold at least that many, and slots
         /// past count are left as they were.
         /// </summary>
-        public override void GetValue( Node[] result )
+        public override void GetValue( global::Vrml.EAI.Node[] result )
         {
             if( this.field_ == IntPtr.Zero )
                 throw new global::Vrml.EAI.Field.InvalidEventOutException( );

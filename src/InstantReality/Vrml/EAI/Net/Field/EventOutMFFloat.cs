@@ -3,7 +3,7 @@ using InstantReality.Vrml.EAI.Net;
 using Vrml.EAI;
 using System.IO;
 using Hermes;
-using InstantReality.AEI.Client;
+using static InstantReality.AEI.Client;
 using Vrml.EAI.Event;
 
 namespace InstantReality.Vrml.EAI.Net.Field

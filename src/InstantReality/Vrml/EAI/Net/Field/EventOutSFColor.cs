@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 using Vrml.EAI.Event;
-using InstantReality.AEI.Client;
+using static InstantReality.AEI.Client;
 
 using Vrml.EAI.Field;
 using Hermes;

@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using Vrml.EAI.Event;
 using Hermes;
-using InstantReality.AEI.Client;
+using static InstantReality.AEI.Client;
 
 using Vrml.EAI.Field;
 

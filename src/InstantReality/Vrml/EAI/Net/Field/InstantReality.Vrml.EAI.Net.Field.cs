@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using System.Text;
 
-using InstantReality.AEI.Client;
+using static InstantReality.AEI.Client;
 
 using Hermes;
 
