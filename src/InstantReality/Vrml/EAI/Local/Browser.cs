@@ -350,6 +350,9 @@ namespace InstantReality.Vrml.EAI.Local
 				// is still valid, then the native browser is released. Zeroing browser_ last makes
 				// a second Dispose a no-op.
 				if (disposing) { 
+					// give listeners a chance to pick up a final notification
+					RaiseEvent(BrowserEventArgs.SHUTDOWN);
+
 					// Clear resources (managed)
 					if(nodeCache_ != null) {
 						// Every cached InternalNode is disposed whatever its reference count, so

@@ -1,0 +1,361 @@
+using System;
+using System.Collections.Generic;
+using System.Threading;
+using Vrml.EAI;
+using Vrml.EAI.Event;
+using Vrml.EAI.Field;
+using Xunit;
+
+namespace InstantReality.NET.Tests
+{
+	/// <summary>
+	/// The jobs of the library, run through the public API on a browser of either mode. Each mode
+	/// derives a class that hands in its own browser; the scene is tests/data/scene.wrl.
+	/// </summary>
+	public abstract class JobTests : IDisposable
+	{
+		protected readonly Browser browser_;
+
+		protected JobTests(Browser browser)
+		{
+			browser_ = browser;
+			browser_.LoadURL(new string[] { TestData.Path("scene.wrl") }, null);
+		}
+
+		public void Dispose()
+		{
+			browser_.Dispose();
+		}
+
+		/// <summary>
+		/// Waits until the condition holds; events of the networked mode come on another thread.
+		/// </summary>
+		protected static void WaitFor(Func<bool> condition)
+		{
+			DateTime end = DateTime.UtcNow.AddSeconds(10);
+			while (!condition())
+			{
+				Assert.True(DateTime.UtcNow < end, "timed out");
+				Thread.Sleep(10);
+			}
+		}
+
+		/// <summary>
+		/// Collects the browser events' ids.
+		/// </summary>
+		protected List<int> WatchBrowser()
+		{
+			List<int> actions = new List<int>();
+			browser_.BrowserEvent += (sender, e) => { lock (actions) actions.Add(e.ID); };
+			return actions;
+		}
+
+		protected static bool Has(List<int> actions, int action)
+		{
+			lock (actions) return actions.Contains(action);
+		}
+
+		[Fact]
+		public void Job02_BrowserInformation()
+		{
+			Assert.False(string.IsNullOrEmpty(browser_.Name));
+			Assert.False(string.IsNullOrEmpty(browser_.Version));
+			Assert.Equal(0f, browser_.CurrentSpeed);
+			Assert.Equal(0f, browser_.CurrentFrameRate);
+			Assert.EndsWith("scene.wrl", browser_.WorldURL);
+			browser_.Description = "a test";
+		}
+
+		[Fact]
+		public void Job03_LoadAWorld()
+		{
+			List<int> actions = WatchBrowser();
+			browser_.LoadURL(new string[] { TestData.Path("child.wrl") }, null);
+			Assert.EndsWith("child.wrl", browser_.WorldURL);
+			Assert.Equal("Shape", browser_.GetNode("CHILD").Type);
+			WaitFor(() => Has(actions, BrowserEventArgs.INITIALIZED));
+
+			lock (actions) actions.Clear();
+			Node[] nodes = browser_.CreateVrmlFromString("DEF NEW Fields { exposedField SFInt32 sfint32 }");
+			browser_.ReplaceWorld(nodes);
+			WaitFor(() => Has(actions, BrowserEventArgs.INITIALIZED));
+			Assert.Equal(nodes[0], browser_.GetNode("NEW"));
+		}
+
+		[Fact]
+		public void Job04_CreateNodes()
+		{
+			Node[] nodes = browser_.CreateVrmlFromString("DEF A Shape { exposedField SFInt32 count } Box { }");
+			Assert.Equal(2, nodes.Length);
+			Assert.Equal("Shape", nodes[0].Type);
+			Assert.Equal("Box", nodes[1].Type);
+
+			Node group = browser_.GetNode("GROUP");
+			browser_.CreateVrmlFromURL(new string[] { TestData.Path("child.wrl") }, group, "set_children");
+			EventOutMFNode children = (EventOutMFNode)group.GetEventOut("children_changed");
+			WaitFor(() => children.Size == 2);
+			Assert.Equal("Shape", children.Get1Value(0).Type);
+
+			Assert.Throws<InvalidVrmlException>(() => browser_.CreateVrmlFromString("Shape { exposedField SFInt32"));
+			Assert.Throws<InvalidVrmlException>(() => browser_.CreateVrmlFromString("Shape { exposedField SFWhat x }"));
+			Assert.Throws<InvalidEventInException>(() =>
+				browser_.CreateVrmlFromURL(new string[] { TestData.Path("child.wrl") }, group, "set_nothing"));
+		}
+
+		[Fact]
+		public void Job05_LookUpANode()
+		{
+			Node one = browser_.GetNode("ALL");
+			Node two = browser_.GetNode("ALL");
+			Node other = browser_.GetNode("TARGET");
+			Assert.Equal("Fields", one.Type);
+			Assert.Equal("Target", other.Type);
+			Assert.True(one.Equals(two));
+			Assert.Equal(one.GetHashCode(), two.GetHashCode());
+			Assert.False(one.Equals(other));
+		}
+
+		[Fact]
+		public void Job06_GetANodesFields()
+		{
+			Node all = browser_.GetNode("ALL");
+			((EventInSFFloat)all.GetEventIn("set_sffloat")).SetValue(2.5f);
+			Assert.Equal(2.5f, ((EventOutSFFloat)all.GetEventOut("sffloat_changed")).GetValue());
+			((EventInSFFloat)all.GetEventIn("sffloat")).SetValue(3.5f);
+			Assert.Equal(3.5f, ((EventOutSFFloat)all.GetEventOut("sffloat")).GetValue());
+
+			Assert.Throws<InvalidEventInException>(() => all.GetEventIn("nothing"));
+			Assert.Throws<InvalidEventOutException>(() => all.GetEventOut("nothing"));
+
+			// Each access answers only in its own direction.
+			Node target = browser_.GetNode("TARGET");
+			Assert.IsAssignableFrom<EventInSFFloat>(target.GetEventIn("set_only"));
+			Assert.Throws<InvalidEventOutException>(() => target.GetEventOut("set_only"));
+			Assert.IsAssignableFrom<EventOutSFFloat>(target.GetEventOut("out_only"));
+			Assert.Throws<InvalidEventInException>(() => target.GetEventIn("out_only"));
+		}
+
+		[Fact]
+		public void Job07_SendValues_EveryTypeRoundTrips()
+		{
+			Node all = browser_.GetNode("ALL");
+			Node target = browser_.GetNode("TARGET");
+			Node group = browser_.GetNode("GROUP");
+			Func<string, EventIn> @in = name => all.GetEventIn(name);
+			Func<string, EventOut> @out = name => all.GetEventOut(name);
+
+			((EventInSFBool)@in("sfbool")).SetValue(true);
+			((EventInSFColor)@in("sfcolor")).SetValue(new float[] { 0.25f, 0.5f, 0.75f });
+			((EventInSFFloat)@in("sffloat")).SetValue(1.5f);
+			((EventInSFImage)@in("sfimage")).SetValue(2, 1, 3, new int[] { 0x102030, 0x405060 });
+			((EventInSFInt32)@in("sfint32")).SetValue(-42);
+			((EventInSFNode)@in("sfnode")).SetValue(target);
+			((EventInSFRotation)@in("sfrotation")).SetValue(new float[] { 0f, 1f, 0f, 1.5f });
+			((EventInSFString)@in("sfstring")).SetValue("h\u00e9llo");
+			((EventInSFTime)@in("sftime")).SetValue(12.25);
+			((EventInSFVec2f)@in("sfvec2f")).SetValue(new float[] { 1f, 2f });
+			((EventInSFVec3f)@in("sfvec3f")).SetValue(new float[] { 1f, 2f, 3f });
+			((EventInMFColor)@in("mfcolor")).SetValue(new float[][] { new float[] { 0.25f, 0.5f, 0.75f }, new float[] { 1f, 0f, 0.5f } });
+			((EventInMFFloat)@in("mffloat")).SetValue(new float[] { 1f, 2f, 3f });
+			((EventInMFInt32)@in("mfint32")).SetValue(new int[] { 1, -2, 3 });
+			((EventInMFNode)@in("mfnode")).SetValue(new Node[] { target, group });
+			((EventInMFRotation)@in("mfrotation")).SetValue(new float[][] { new float[] { 0f, 0f, 1f, 0.5f }, new float[] { 1f, 0f, 0f, 1f } });
+			((EventInMFString)@in("mfstring")).SetValue(new string[] { "a", "bc" });
+			((EventInMFTime)@in("mftime")).SetValue(new double[] { 1.5, 2.5 });
+			((EventInMFVec2f)@in("mfvec2f")).SetValue(new float[][] { new float[] { 1f, 2f }, new float[] { 3f, 4f } });
+			((EventInMFVec3f)@in("mfvec3f")).SetValue(new float[][] { new float[] { 1f, 2f, 3f }, new float[] { 4f, 5f, 6f } });
+
+			Assert.True(((EventOutSFBool)@out("sfbool")).GetValue());
+			Assert.Equal(new float[] { 0.25f, 0.5f, 0.75f }, ((EventOutSFColor)@out("sfcolor")).GetValue());
+			Assert.Equal(1.5f, ((EventOutSFFloat)@out("sffloat")).GetValue());
+			EventOutSFImage image = (EventOutSFImage)@out("sfimage");
+			Assert.Equal(new int[] { 2, 1, 3 }, new int[] { image.GetWidth(), image.GetHeight(), image.GetComponents() });
+			Assert.Equal(new int[] { 0x102030, 0x405060 }, image.GetPixels());
+			Assert.Equal(-42, ((EventOutSFInt32)@out("sfint32")).GetValue());
+			Assert.Equal(target, ((EventOutSFNode)@out("sfnode")).GetValue());
+			Assert.Equal(new float[] { 0f, 1f, 0f, 1.5f }, ((EventOutSFRotation)@out("sfrotation")).GetValue());
+			Assert.Equal("h\u00e9llo", ((EventOutSFString)@out("sfstring")).GetValue());
+			Assert.Equal(12.25, ((EventOutSFTime)@out("sftime")).GetValue());
+			Assert.Equal(new float[] { 1f, 2f }, ((EventOutSFVec2f)@out("sfvec2f")).GetValue());
+			Assert.Equal(new float[] { 1f, 2f, 3f }, ((EventOutSFVec3f)@out("sfvec3f")).GetValue());
+			Assert.Equal(new float[][] { new float[] { 0.25f, 0.5f, 0.75f }, new float[] { 1f, 0f, 0.5f } }, ((EventOutMFColor)@out("mfcolor")).GetValue());
+			Assert.Equal(new float[] { 1f, 2f, 3f }, ((EventOutMFFloat)@out("mffloat")).GetValue());
+			Assert.Equal(new int[] { 1, -2, 3 }, ((EventOutMFInt32)@out("mfint32")).GetValue());
+			Assert.Equal(new Node[] { target, group }, ((EventOutMFNode)@out("mfnode")).GetValue());
+			Assert.Equal(new float[][] { new float[] { 0f, 0f, 1f, 0.5f }, new float[] { 1f, 0f, 0f, 1f } }, ((EventOutMFRotation)@out("mfrotation")).GetValue());
+			Assert.Equal(new string[] { "a", "bc" }, ((EventOutMFString)@out("mfstring")).GetValue());
+			Assert.Equal(new double[] { 1.5, 2.5 }, ((EventOutMFTime)@out("mftime")).GetValue());
+			Assert.Equal(new float[][] { new float[] { 1f, 2f }, new float[] { 3f, 4f } }, ((EventOutMFVec2f)@out("mfvec2f")).GetValue());
+			Assert.Equal(new float[][] { new float[] { 1f, 2f, 3f }, new float[] { 4f, 5f, 6f } }, ((EventOutMFVec3f)@out("mfvec3f")).GetValue());
+
+			EventInSFImage sfimage = (EventInSFImage)@in("sfimage");
+			Assert.Throws<ArgumentOutOfRangeException>(() => sfimage.SetValue(1, 1, 0, new int[] { 0 }));
+			Assert.Throws<ArgumentOutOfRangeException>(() => sfimage.SetValue(1, 1, 5, new int[] { 0 }));
+		}
+
+		[Fact]
+		public void Job07_SendValues_Set1ValueWritesOneElement()
+		{
+			Node all = browser_.GetNode("ALL");
+			Node target = browser_.GetNode("TARGET");
+			Node group = browser_.GetNode("GROUP");
+			Func<string, EventIn> @in = name => all.GetEventIn(name);
+			Func<string, EventOut> @out = name => all.GetEventOut(name);
+
+			((EventInMFColor)@in("mfcolor")).SetValue(new float[][] { new float[3], new float[3] });
+			((EventInMFColor)@in("mfcolor")).Set1Value(1, new float[] { 0.25f, 0.5f, 0.75f });
+			((EventInMFFloat)@in("mffloat")).SetValue(new float[2]);
+			((EventInMFFloat)@in("mffloat")).Set1Value(1, 7f);
+			((EventInMFInt32)@in("mfint32")).SetValue(new int[2]);
+			((EventInMFInt32)@in("mfint32")).Set1Value(1, 7);
+			((EventInMFNode)@in("mfnode")).SetValue(new Node[] { target, target });
+			((EventInMFNode)@in("mfnode")).Set1Value(1, group);
+			((EventInMFRotation)@in("mfrotation")).SetValue(new float[][] { new float[4], new float[4] });
+			((EventInMFRotation)@in("mfrotation")).Set1Value(1, new float[] { 0f, 1f, 0f, 2f });
+			((EventInMFString)@in("mfstring")).SetValue(new string[] { "a", "b" });
+			((EventInMFString)@in("mfstring")).Set1Value(1, "z");
+			((EventInMFTime)@in("mftime")).SetValue(new double[2]);
+			((EventInMFTime)@in("mftime")).Set1Value(1, 7.5);
+			((EventInMFVec2f)@in("mfvec2f")).SetValue(new float[][] { new float[2], new float[2] });
+			((EventInMFVec2f)@in("mfvec2f")).Set1Value(1, new float[] { 5f, 6f });
+			((EventInMFVec3f)@in("mfvec3f")).SetValue(new float[][] { new float[3], new float[3] });
+			((EventInMFVec3f)@in("mfvec3f")).Set1Value(1, new float[] { 5f, 6f, 7f });
+
+			Assert.Equal(new float[] { 0.25f, 0.5f, 0.75f }, ((EventOutMFColor)@out("mfcolor")).Get1Value(1));
+			Assert.Equal(7f, ((EventOutMFFloat)@out("mffloat")).Get1Value(1));
+			Assert.Equal(7, ((EventOutMFInt32)@out("mfint32")).Get1Value(1));
+			Assert.Equal(group, ((EventOutMFNode)@out("mfnode")).Get1Value(1));
+			Assert.Equal(new float[] { 0f, 1f, 0f, 2f }, ((EventOutMFRotation)@out("mfrotation")).Get1Value(1));
+			Assert.Equal("z", ((EventOutMFString)@out("mfstring")).Get1Value(1));
+			Assert.Equal(7.5, ((EventOutMFTime)@out("mftime")).Get1Value(1));
+			Assert.Equal(new float[] { 5f, 6f }, ((EventOutMFVec2f)@out("mfvec2f")).Get1Value(1));
+			Assert.Equal(new float[] { 5f, 6f, 7f }, ((EventOutMFVec3f)@out("mfvec3f")).Get1Value(1));
+		}
+
+		[Fact]
+		public void Job08_ReadValues()
+		{
+			Node all = browser_.GetNode("ALL");
+			((EventInMFVec3f)all.GetEventIn("mfvec3f")).SetValue(new float[][] { new float[] { 1f, 2f, 3f }, new float[] { 4f, 5f, 6f } });
+			((EventInMFInt32)all.GetEventIn("mfint32")).SetValue(new int[] { 4, 5, 6 });
+			((EventInSFImage)all.GetEventIn("sfimage")).SetValue(1, 2, 4, new int[] { 0x01020304, 0x05060708 });
+
+			EventOutMFVec3f vec3f = (EventOutMFVec3f)all.GetEventOut("mfvec3f");
+			Assert.Equal(2, vec3f.Size);
+			float[][] rows = new float[][] { new float[3], new float[3] };
+			vec3f.GetValue(rows);
+			Assert.Equal(new float[] { 4f, 5f, 6f }, rows[1]);
+			float[] flat = new float[6];
+			vec3f.GetValue(flat);
+			Assert.Equal(new float[] { 1f, 2f, 3f, 4f, 5f, 6f }, flat);
+			float[] row = new float[3];
+			vec3f.Get1Value(0, row);
+			Assert.Equal(new float[] { 1f, 2f, 3f }, row);
+
+			EventOutMFInt32 int32 = (EventOutMFInt32)all.GetEventOut("mfint32");
+			int[] ints = new int[3];
+			int32.GetValue(ints);
+			Assert.Equal(new int[] { 4, 5, 6 }, ints);
+			Assert.ThrowsAny<Exception>(() => int32.Get1Value(3));
+			Assert.ThrowsAny<Exception>(() => vec3f.Get1Value(2));
+
+			EventOutSFImage image = (EventOutSFImage)all.GetEventOut("sfimage");
+			int[] pixels = new int[2];
+			image.GetPixels(pixels);
+			Assert.Equal(new int[] { 0x01020304, 0x05060708 }, pixels);
+
+			// Fields that hold no node give null.
+			Assert.Null(((EventOutSFNode)all.GetEventOut("sfnode")).GetValue());
+		}
+
+		[Fact]
+		public void Job09_WatchAnEventOut()
+		{
+			Node all = browser_.GetNode("ALL");
+			EventInSFInt32 input = (EventInSFInt32)all.GetEventIn("sfint32");
+			EventOut output = all.GetEventOut("sfint32_changed");
+			output.UserData = "mine";
+			List<VrmlEventArgs> seen = new List<VrmlEventArgs>();
+			VrmlEventHandler handler = (sender, e) => { lock (seen) seen.Add(e); };
+			List<VrmlEvent> old = new List<VrmlEvent>();
+			VrmlEventDelegate oldHandler = e => { lock (old) old.Add(e); };
+
+			output.VrmlEvent += handler;
+			output.AddVrmlEventDelegate(oldHandler);
+			input.SetValue(1);
+			WaitFor(() => { lock (seen) lock (old) return seen.Count == 1 && old.Count == 1; });
+			Assert.Equal("mine", seen[0].Data);
+			Assert.True(seen[0].Time > 0);
+			Assert.Equal("mine", old[0].Data);
+
+			output.VrmlEvent -= handler;
+			output.RemoveVrmlEventDelegate(oldHandler);
+			input.SetValue(2);
+			Assert.Equal(2, ((EventOutSFInt32)output).GetValue());
+			Thread.Sleep(200);
+			Assert.Single(seen);
+			Assert.Single(old);
+		}
+
+		[Fact]
+		public void Job10_Routes()
+		{
+			Node all = browser_.GetNode("ALL");
+			Node target = browser_.GetNode("TARGET");
+			EventInSFFloat source = (EventInSFFloat)all.GetEventIn("set_sffloat");
+			EventOutSFFloat reached = (EventOutSFFloat)target.GetEventOut("value_changed");
+
+			browser_.AddRoute(all, "sffloat_changed", target, "set_value");
+			source.SetValue(4.5f);
+			WaitFor(() => reached.GetValue() == 4.5f);
+
+			browser_.DeleteRoute(all, "sffloat_changed", target, "set_value");
+			source.SetValue(5.5f);
+			Assert.Equal(5.5f, ((EventOutSFFloat)all.GetEventOut("sffloat")).GetValue());
+			Assert.Equal(4.5f, reached.GetValue());
+
+			Assert.Throws<InvalidEventOutException>(() => browser_.AddRoute(all, "nothing", target, "set_value"));
+			Assert.Throws<InvalidEventInException>(() => browser_.AddRoute(all, "sffloat_changed", target, "nothing"));
+		}
+
+		[Fact]
+		public void Job11_BatchUpdates()
+		{
+			Node all = browser_.GetNode("ALL");
+			browser_.BeginUpdate();
+			((EventInSFInt32)all.GetEventIn("sfint32")).SetValue(11);
+			((EventInSFString)all.GetEventIn("sfstring")).SetValue("batched");
+			browser_.EndUpdate();
+			Assert.Equal(11, ((EventOutSFInt32)all.GetEventOut("sfint32")).GetValue());
+			Assert.Equal("batched", ((EventOutSFString)all.GetEventOut("sfstring")).GetValue());
+		}
+
+		[Fact]
+		public void Job12_BrowserEvents()
+		{
+			List<int> actions = WatchBrowser();
+			List<int> old = new List<int>();
+			BrowserDelegate oldHandler = e => { lock (old) old.Add(e.ID); };
+			browser_.AddBrowserDelegate(oldHandler);
+			browser_.LoadURL(new string[] { TestData.Path("scene.wrl") }, null);
+			WaitFor(() => Has(actions, BrowserEventArgs.INITIALIZED) && Has(old, BrowserEventArgs.INITIALIZED));
+
+			browser_.RemoveBrowserDelegate(oldHandler);
+			browser_.Dispose();
+			WaitFor(() => Has(actions, BrowserEventArgs.SHUTDOWN));
+			Assert.False(Has(old, BrowserEventArgs.SHUTDOWN));
+		}
+
+		[Fact]
+		public void Job13_Dispose()
+		{
+			Node node = browser_.GetNode("ALL");
+			node.Dispose();
+			Assert.Throws<InvalidNodeException>(() => node.GetEventIn("sfint32"));
+			Assert.Throws<InvalidNodeException>(() => node.Type);
+
+			browser_.Dispose();
+			Assert.Throws<InvalidBrowserException>(() => browser_.WorldURL);
+		}
+	}
+}
