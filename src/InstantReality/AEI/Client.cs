@@ -113,6 +113,7 @@ namespace InstantReality.AEI {
 		if (myHello.VersionMajor != 2)
 		    throw new IOException ("Incompatible EAI version");
 		
+		System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor (typeof (BaseEvent).TypeHandle);
 		// The dispatch threads start before the receive thread, so events already waiting in the
 		// socket always have a consumer.
 		listenerThread_ = new Thread (new ThreadStart (this.ListenerThread));
@@ -328,6 +329,10 @@ namespace InstantReality.AEI {
 		// Socket loss, including the one caused by Dispose closing the socket, becomes a
 		// CONNECTION_ERROR notification for listeners.
 		PushEvent (new BrowserEvent (0, BrowserEvent.ACTION_CONNECTION_ERROR));
+		return;
+	    }
+	    catch (ObjectDisposedException) {
+		// Dispose closed the socket between two reads.
 		return;
 	    }
 	    catch (ThreadAbortException) {

@@ -773,6 +773,10 @@ namespace InstantReality.Vrml.EAI.Local
 		public Node AcquireNode(
 			IntPtr node)
 		{
+			if(node == IntPtr.Zero) {
+				return null;
+			}
+
 			/// if previously a reference to this node was acquired 
 			// return a reference that shares the same managed part 
 			if (nodeCache_ != null) {

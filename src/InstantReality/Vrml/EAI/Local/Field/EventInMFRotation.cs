@@ -77,7 +77,7 @@ namespace InstantReality.Vrml.EAI.Local.Field
 			{
 				throw new global::Vrml.EAI.Field.InvalidEventInException();
 			}
-			// Resizing first lets the index check in Set1Value pass for every row 0..Length-1.
+			// Resizing first makes room for every row 0..Length-1.
 			internal_Resize(field_, value.Length);
 			for (int i = 0; i < value.Length; i++)
 			{
@@ -87,9 +87,8 @@ namespace InstantReality.Vrml.EAI.Local.Field
 				{
 					throw new ArgumentOutOfRangeException("value");
 				}
-				// Each Set1Value also sends, so SetValue sends once per row plus once more at the
-				// end.
-				Set1Value(i, value[i]);
+				// Rows are written without sending; the one send follows the loop.
+				internal_Set1Value(field_, i, value[i]);
 			}
 			internal_Send(field_);
         }
