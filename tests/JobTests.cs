@@ -15,11 +15,14 @@ namespace InstantReality.NET.Tests
 	public abstract class JobTests : IDisposable
 	{
 		protected readonly Browser browser_;
+		// Held for the whole test: the in-process mode disposes a node's fields with its last wrapper.
+		protected readonly Node all_;
 
 		protected JobTests(Browser browser)
 		{
 			browser_ = browser;
 			browser_.LoadURL(new string[] { TestData.Path("scene.wrl") }, null);
+			all_ = browser_.GetNode("ALL");
 		}
 
 		public void Dispose()
@@ -53,6 +56,19 @@ namespace InstantReality.NET.Tests
 		protected static bool Has(List<int> actions, int action)
 		{
 			lock (actions) return actions.Contains(action);
+		}
+
+		/// <summary>
+		/// The fields of the node ALL, which has one of every type.
+		/// </summary>
+		protected EventIn In(string name)
+		{
+			return all_.GetEventIn(name);
+		}
+
+		protected EventOut Out(string name)
+		{
+			return all_.GetEventOut(name);
 		}
 
 		[Fact]
@@ -138,57 +154,54 @@ namespace InstantReality.NET.Tests
 		[Fact]
 		public void Job07_SendValues_EveryTypeRoundTrips()
 		{
-			Node all = browser_.GetNode("ALL");
 			Node target = browser_.GetNode("TARGET");
 			Node group = browser_.GetNode("GROUP");
-			Func<string, EventIn> @in = name => all.GetEventIn(name);
-			Func<string, EventOut> @out = name => all.GetEventOut(name);
 
-			((EventInSFBool)@in("sfbool")).SetValue(true);
-			((EventInSFColor)@in("sfcolor")).SetValue(new float[] { 0.25f, 0.5f, 0.75f });
-			((EventInSFFloat)@in("sffloat")).SetValue(1.5f);
-			((EventInSFImage)@in("sfimage")).SetValue(2, 1, 3, new int[] { 0x102030, 0x405060 });
-			((EventInSFInt32)@in("sfint32")).SetValue(-42);
-			((EventInSFNode)@in("sfnode")).SetValue(target);
-			((EventInSFRotation)@in("sfrotation")).SetValue(new float[] { 0f, 1f, 0f, 1.5f });
-			((EventInSFString)@in("sfstring")).SetValue("h\u00e9llo");
-			((EventInSFTime)@in("sftime")).SetValue(12.25);
-			((EventInSFVec2f)@in("sfvec2f")).SetValue(new float[] { 1f, 2f });
-			((EventInSFVec3f)@in("sfvec3f")).SetValue(new float[] { 1f, 2f, 3f });
-			((EventInMFColor)@in("mfcolor")).SetValue(new float[][] { new float[] { 0.25f, 0.5f, 0.75f }, new float[] { 1f, 0f, 0.5f } });
-			((EventInMFFloat)@in("mffloat")).SetValue(new float[] { 1f, 2f, 3f });
-			((EventInMFInt32)@in("mfint32")).SetValue(new int[] { 1, -2, 3 });
-			((EventInMFNode)@in("mfnode")).SetValue(new Node[] { target, group });
-			((EventInMFRotation)@in("mfrotation")).SetValue(new float[][] { new float[] { 0f, 0f, 1f, 0.5f }, new float[] { 1f, 0f, 0f, 1f } });
-			((EventInMFString)@in("mfstring")).SetValue(new string[] { "a", "bc" });
-			((EventInMFTime)@in("mftime")).SetValue(new double[] { 1.5, 2.5 });
-			((EventInMFVec2f)@in("mfvec2f")).SetValue(new float[][] { new float[] { 1f, 2f }, new float[] { 3f, 4f } });
-			((EventInMFVec3f)@in("mfvec3f")).SetValue(new float[][] { new float[] { 1f, 2f, 3f }, new float[] { 4f, 5f, 6f } });
+			((EventInSFBool)In("sfbool")).SetValue(true);
+			((EventInSFColor)In("sfcolor")).SetValue(new float[] { 0.25f, 0.5f, 0.75f });
+			((EventInSFFloat)In("sffloat")).SetValue(1.5f);
+			((EventInSFImage)In("sfimage")).SetValue(2, 1, 3, new int[] { 0x102030, 0x405060 });
+			((EventInSFInt32)In("sfint32")).SetValue(-42);
+			((EventInSFNode)In("sfnode")).SetValue(target);
+			((EventInSFRotation)In("sfrotation")).SetValue(new float[] { 0f, 1f, 0f, 1.5f });
+			((EventInSFString)In("sfstring")).SetValue("h\u00e9llo");
+			((EventInSFTime)In("sftime")).SetValue(12.25);
+			((EventInSFVec2f)In("sfvec2f")).SetValue(new float[] { 1f, 2f });
+			((EventInSFVec3f)In("sfvec3f")).SetValue(new float[] { 1f, 2f, 3f });
+			((EventInMFColor)In("mfcolor")).SetValue(new float[][] { new float[] { 0.25f, 0.5f, 0.75f }, new float[] { 1f, 0f, 0.5f } });
+			((EventInMFFloat)In("mffloat")).SetValue(new float[] { 1f, 2f, 3f });
+			((EventInMFInt32)In("mfint32")).SetValue(new int[] { 1, -2, 3 });
+			((EventInMFNode)In("mfnode")).SetValue(new Node[] { target, group });
+			((EventInMFRotation)In("mfrotation")).SetValue(new float[][] { new float[] { 0f, 0f, 1f, 0.5f }, new float[] { 1f, 0f, 0f, 1f } });
+			((EventInMFString)In("mfstring")).SetValue(new string[] { "a", "bc" });
+			((EventInMFTime)In("mftime")).SetValue(new double[] { 1.5, 2.5 });
+			((EventInMFVec2f)In("mfvec2f")).SetValue(new float[][] { new float[] { 1f, 2f }, new float[] { 3f, 4f } });
+			((EventInMFVec3f)In("mfvec3f")).SetValue(new float[][] { new float[] { 1f, 2f, 3f }, new float[] { 4f, 5f, 6f } });
 
-			Assert.True(((EventOutSFBool)@out("sfbool")).GetValue());
-			Assert.Equal(new float[] { 0.25f, 0.5f, 0.75f }, ((EventOutSFColor)@out("sfcolor")).GetValue());
-			Assert.Equal(1.5f, ((EventOutSFFloat)@out("sffloat")).GetValue());
-			EventOutSFImage image = (EventOutSFImage)@out("sfimage");
+			Assert.True(((EventOutSFBool)Out("sfbool")).GetValue());
+			Assert.Equal(new float[] { 0.25f, 0.5f, 0.75f }, ((EventOutSFColor)Out("sfcolor")).GetValue());
+			Assert.Equal(1.5f, ((EventOutSFFloat)Out("sffloat")).GetValue());
+			EventOutSFImage image = (EventOutSFImage)Out("sfimage");
 			Assert.Equal(new int[] { 2, 1, 3 }, new int[] { image.GetWidth(), image.GetHeight(), image.GetComponents() });
 			Assert.Equal(new int[] { 0x102030, 0x405060 }, image.GetPixels());
-			Assert.Equal(-42, ((EventOutSFInt32)@out("sfint32")).GetValue());
-			Assert.Equal(target, ((EventOutSFNode)@out("sfnode")).GetValue());
-			Assert.Equal(new float[] { 0f, 1f, 0f, 1.5f }, ((EventOutSFRotation)@out("sfrotation")).GetValue());
-			Assert.Equal("h\u00e9llo", ((EventOutSFString)@out("sfstring")).GetValue());
-			Assert.Equal(12.25, ((EventOutSFTime)@out("sftime")).GetValue());
-			Assert.Equal(new float[] { 1f, 2f }, ((EventOutSFVec2f)@out("sfvec2f")).GetValue());
-			Assert.Equal(new float[] { 1f, 2f, 3f }, ((EventOutSFVec3f)@out("sfvec3f")).GetValue());
-			Assert.Equal(new float[][] { new float[] { 0.25f, 0.5f, 0.75f }, new float[] { 1f, 0f, 0.5f } }, ((EventOutMFColor)@out("mfcolor")).GetValue());
-			Assert.Equal(new float[] { 1f, 2f, 3f }, ((EventOutMFFloat)@out("mffloat")).GetValue());
-			Assert.Equal(new int[] { 1, -2, 3 }, ((EventOutMFInt32)@out("mfint32")).GetValue());
-			Assert.Equal(new Node[] { target, group }, ((EventOutMFNode)@out("mfnode")).GetValue());
-			Assert.Equal(new float[][] { new float[] { 0f, 0f, 1f, 0.5f }, new float[] { 1f, 0f, 0f, 1f } }, ((EventOutMFRotation)@out("mfrotation")).GetValue());
-			Assert.Equal(new string[] { "a", "bc" }, ((EventOutMFString)@out("mfstring")).GetValue());
-			Assert.Equal(new double[] { 1.5, 2.5 }, ((EventOutMFTime)@out("mftime")).GetValue());
-			Assert.Equal(new float[][] { new float[] { 1f, 2f }, new float[] { 3f, 4f } }, ((EventOutMFVec2f)@out("mfvec2f")).GetValue());
-			Assert.Equal(new float[][] { new float[] { 1f, 2f, 3f }, new float[] { 4f, 5f, 6f } }, ((EventOutMFVec3f)@out("mfvec3f")).GetValue());
+			Assert.Equal(-42, ((EventOutSFInt32)Out("sfint32")).GetValue());
+			Assert.Equal(target, ((EventOutSFNode)Out("sfnode")).GetValue());
+			Assert.Equal(new float[] { 0f, 1f, 0f, 1.5f }, ((EventOutSFRotation)Out("sfrotation")).GetValue());
+			Assert.Equal("h\u00e9llo", ((EventOutSFString)Out("sfstring")).GetValue());
+			Assert.Equal(12.25, ((EventOutSFTime)Out("sftime")).GetValue());
+			Assert.Equal(new float[] { 1f, 2f }, ((EventOutSFVec2f)Out("sfvec2f")).GetValue());
+			Assert.Equal(new float[] { 1f, 2f, 3f }, ((EventOutSFVec3f)Out("sfvec3f")).GetValue());
+			Assert.Equal(new float[][] { new float[] { 0.25f, 0.5f, 0.75f }, new float[] { 1f, 0f, 0.5f } }, ((EventOutMFColor)Out("mfcolor")).GetValue());
+			Assert.Equal(new float[] { 1f, 2f, 3f }, ((EventOutMFFloat)Out("mffloat")).GetValue());
+			Assert.Equal(new int[] { 1, -2, 3 }, ((EventOutMFInt32)Out("mfint32")).GetValue());
+			Assert.Equal(new Node[] { target, group }, ((EventOutMFNode)Out("mfnode")).GetValue());
+			Assert.Equal(new float[][] { new float[] { 0f, 0f, 1f, 0.5f }, new float[] { 1f, 0f, 0f, 1f } }, ((EventOutMFRotation)Out("mfrotation")).GetValue());
+			Assert.Equal(new string[] { "a", "bc" }, ((EventOutMFString)Out("mfstring")).GetValue());
+			Assert.Equal(new double[] { 1.5, 2.5 }, ((EventOutMFTime)Out("mftime")).GetValue());
+			Assert.Equal(new float[][] { new float[] { 1f, 2f }, new float[] { 3f, 4f } }, ((EventOutMFVec2f)Out("mfvec2f")).GetValue());
+			Assert.Equal(new float[][] { new float[] { 1f, 2f, 3f }, new float[] { 4f, 5f, 6f } }, ((EventOutMFVec3f)Out("mfvec3f")).GetValue());
 
-			EventInSFImage sfimage = (EventInSFImage)@in("sfimage");
+			EventInSFImage sfimage = (EventInSFImage)In("sfimage");
 			Assert.Throws<ArgumentOutOfRangeException>(() => sfimage.SetValue(1, 1, 0, new int[] { 0 }));
 			Assert.Throws<ArgumentOutOfRangeException>(() => sfimage.SetValue(1, 1, 5, new int[] { 0 }));
 		}
@@ -196,51 +209,47 @@ namespace InstantReality.NET.Tests
 		[Fact]
 		public void Job07_SendValues_Set1ValueWritesOneElement()
 		{
-			Node all = browser_.GetNode("ALL");
 			Node target = browser_.GetNode("TARGET");
 			Node group = browser_.GetNode("GROUP");
-			Func<string, EventIn> @in = name => all.GetEventIn(name);
-			Func<string, EventOut> @out = name => all.GetEventOut(name);
 
-			((EventInMFColor)@in("mfcolor")).SetValue(new float[][] { new float[3], new float[3] });
-			((EventInMFColor)@in("mfcolor")).Set1Value(1, new float[] { 0.25f, 0.5f, 0.75f });
-			((EventInMFFloat)@in("mffloat")).SetValue(new float[2]);
-			((EventInMFFloat)@in("mffloat")).Set1Value(1, 7f);
-			((EventInMFInt32)@in("mfint32")).SetValue(new int[2]);
-			((EventInMFInt32)@in("mfint32")).Set1Value(1, 7);
-			((EventInMFNode)@in("mfnode")).SetValue(new Node[] { target, target });
-			((EventInMFNode)@in("mfnode")).Set1Value(1, group);
-			((EventInMFRotation)@in("mfrotation")).SetValue(new float[][] { new float[4], new float[4] });
-			((EventInMFRotation)@in("mfrotation")).Set1Value(1, new float[] { 0f, 1f, 0f, 2f });
-			((EventInMFString)@in("mfstring")).SetValue(new string[] { "a", "b" });
-			((EventInMFString)@in("mfstring")).Set1Value(1, "z");
-			((EventInMFTime)@in("mftime")).SetValue(new double[2]);
-			((EventInMFTime)@in("mftime")).Set1Value(1, 7.5);
-			((EventInMFVec2f)@in("mfvec2f")).SetValue(new float[][] { new float[2], new float[2] });
-			((EventInMFVec2f)@in("mfvec2f")).Set1Value(1, new float[] { 5f, 6f });
-			((EventInMFVec3f)@in("mfvec3f")).SetValue(new float[][] { new float[3], new float[3] });
-			((EventInMFVec3f)@in("mfvec3f")).Set1Value(1, new float[] { 5f, 6f, 7f });
+			((EventInMFColor)In("mfcolor")).SetValue(new float[][] { new float[3], new float[3] });
+			((EventInMFColor)In("mfcolor")).Set1Value(1, new float[] { 0.25f, 0.5f, 0.75f });
+			((EventInMFFloat)In("mffloat")).SetValue(new float[2]);
+			((EventInMFFloat)In("mffloat")).Set1Value(1, 7f);
+			((EventInMFInt32)In("mfint32")).SetValue(new int[2]);
+			((EventInMFInt32)In("mfint32")).Set1Value(1, 7);
+			((EventInMFNode)In("mfnode")).SetValue(new Node[] { target, target });
+			((EventInMFNode)In("mfnode")).Set1Value(1, group);
+			((EventInMFRotation)In("mfrotation")).SetValue(new float[][] { new float[4], new float[4] });
+			((EventInMFRotation)In("mfrotation")).Set1Value(1, new float[] { 0f, 1f, 0f, 2f });
+			((EventInMFString)In("mfstring")).SetValue(new string[] { "a", "b" });
+			((EventInMFString)In("mfstring")).Set1Value(1, "z");
+			((EventInMFTime)In("mftime")).SetValue(new double[2]);
+			((EventInMFTime)In("mftime")).Set1Value(1, 7.5);
+			((EventInMFVec2f)In("mfvec2f")).SetValue(new float[][] { new float[2], new float[2] });
+			((EventInMFVec2f)In("mfvec2f")).Set1Value(1, new float[] { 5f, 6f });
+			((EventInMFVec3f)In("mfvec3f")).SetValue(new float[][] { new float[3], new float[3] });
+			((EventInMFVec3f)In("mfvec3f")).Set1Value(1, new float[] { 5f, 6f, 7f });
 
-			Assert.Equal(new float[] { 0.25f, 0.5f, 0.75f }, ((EventOutMFColor)@out("mfcolor")).Get1Value(1));
-			Assert.Equal(7f, ((EventOutMFFloat)@out("mffloat")).Get1Value(1));
-			Assert.Equal(7, ((EventOutMFInt32)@out("mfint32")).Get1Value(1));
-			Assert.Equal(group, ((EventOutMFNode)@out("mfnode")).Get1Value(1));
-			Assert.Equal(new float[] { 0f, 1f, 0f, 2f }, ((EventOutMFRotation)@out("mfrotation")).Get1Value(1));
-			Assert.Equal("z", ((EventOutMFString)@out("mfstring")).Get1Value(1));
-			Assert.Equal(7.5, ((EventOutMFTime)@out("mftime")).Get1Value(1));
-			Assert.Equal(new float[] { 5f, 6f }, ((EventOutMFVec2f)@out("mfvec2f")).Get1Value(1));
-			Assert.Equal(new float[] { 5f, 6f, 7f }, ((EventOutMFVec3f)@out("mfvec3f")).Get1Value(1));
+			Assert.Equal(new float[] { 0.25f, 0.5f, 0.75f }, ((EventOutMFColor)Out("mfcolor")).Get1Value(1));
+			Assert.Equal(7f, ((EventOutMFFloat)Out("mffloat")).Get1Value(1));
+			Assert.Equal(7, ((EventOutMFInt32)Out("mfint32")).Get1Value(1));
+			Assert.Equal(group, ((EventOutMFNode)Out("mfnode")).Get1Value(1));
+			Assert.Equal(new float[] { 0f, 1f, 0f, 2f }, ((EventOutMFRotation)Out("mfrotation")).Get1Value(1));
+			Assert.Equal("z", ((EventOutMFString)Out("mfstring")).Get1Value(1));
+			Assert.Equal(7.5, ((EventOutMFTime)Out("mftime")).Get1Value(1));
+			Assert.Equal(new float[] { 5f, 6f }, ((EventOutMFVec2f)Out("mfvec2f")).Get1Value(1));
+			Assert.Equal(new float[] { 5f, 6f, 7f }, ((EventOutMFVec3f)Out("mfvec3f")).Get1Value(1));
 		}
 
 		[Fact]
 		public void Job08_ReadValues()
 		{
-			Node all = browser_.GetNode("ALL");
-			((EventInMFVec3f)all.GetEventIn("mfvec3f")).SetValue(new float[][] { new float[] { 1f, 2f, 3f }, new float[] { 4f, 5f, 6f } });
-			((EventInMFInt32)all.GetEventIn("mfint32")).SetValue(new int[] { 4, 5, 6 });
-			((EventInSFImage)all.GetEventIn("sfimage")).SetValue(1, 2, 4, new int[] { 0x01020304, 0x05060708 });
+			((EventInMFVec3f)In("mfvec3f")).SetValue(new float[][] { new float[] { 1f, 2f, 3f }, new float[] { 4f, 5f, 6f } });
+			((EventInMFInt32)In("mfint32")).SetValue(new int[] { 4, 5, 6 });
+			((EventInSFImage)In("sfimage")).SetValue(1, 2, 4, new int[] { 0x01020304, 0x05060708 });
 
-			EventOutMFVec3f vec3f = (EventOutMFVec3f)all.GetEventOut("mfvec3f");
+			EventOutMFVec3f vec3f = (EventOutMFVec3f)Out("mfvec3f");
 			Assert.Equal(2, vec3f.Size);
 			float[][] rows = new float[][] { new float[3], new float[3] };
 			vec3f.GetValue(rows);
@@ -252,28 +261,27 @@ namespace InstantReality.NET.Tests
 			vec3f.Get1Value(0, row);
 			Assert.Equal(new float[] { 1f, 2f, 3f }, row);
 
-			EventOutMFInt32 int32 = (EventOutMFInt32)all.GetEventOut("mfint32");
+			EventOutMFInt32 int32 = (EventOutMFInt32)Out("mfint32");
 			int[] ints = new int[3];
 			int32.GetValue(ints);
 			Assert.Equal(new int[] { 4, 5, 6 }, ints);
 			Assert.ThrowsAny<Exception>(() => int32.Get1Value(3));
 			Assert.ThrowsAny<Exception>(() => vec3f.Get1Value(2));
 
-			EventOutSFImage image = (EventOutSFImage)all.GetEventOut("sfimage");
+			EventOutSFImage image = (EventOutSFImage)Out("sfimage");
 			int[] pixels = new int[2];
 			image.GetPixels(pixels);
 			Assert.Equal(new int[] { 0x01020304, 0x05060708 }, pixels);
 
 			// Fields that hold no node give null.
-			Assert.Null(((EventOutSFNode)all.GetEventOut("sfnode")).GetValue());
+			Assert.Null(((EventOutSFNode)Out("sfnode")).GetValue());
 		}
 
 		[Fact]
 		public void Job09_WatchAnEventOut()
 		{
-			Node all = browser_.GetNode("ALL");
-			EventInSFInt32 input = (EventInSFInt32)all.GetEventIn("sfint32");
-			EventOut output = all.GetEventOut("sfint32_changed");
+			EventInSFInt32 input = (EventInSFInt32)In("sfint32");
+			EventOut output = Out("sfint32_changed");
 			output.UserData = "mine";
 			List<VrmlEventArgs> seen = new List<VrmlEventArgs>();
 			VrmlEventHandler handler = (sender, e) => { lock (seen) seen.Add(e); };
@@ -300,34 +308,32 @@ namespace InstantReality.NET.Tests
 		[Fact]
 		public void Job10_Routes()
 		{
-			Node all = browser_.GetNode("ALL");
 			Node target = browser_.GetNode("TARGET");
-			EventInSFFloat source = (EventInSFFloat)all.GetEventIn("set_sffloat");
+			EventInSFFloat source = (EventInSFFloat)In("set_sffloat");
 			EventOutSFFloat reached = (EventOutSFFloat)target.GetEventOut("value_changed");
 
-			browser_.AddRoute(all, "sffloat_changed", target, "set_value");
+			browser_.AddRoute(all_, "sffloat_changed", target, "set_value");
 			source.SetValue(4.5f);
 			WaitFor(() => reached.GetValue() == 4.5f);
 
-			browser_.DeleteRoute(all, "sffloat_changed", target, "set_value");
+			browser_.DeleteRoute(all_, "sffloat_changed", target, "set_value");
 			source.SetValue(5.5f);
-			Assert.Equal(5.5f, ((EventOutSFFloat)all.GetEventOut("sffloat")).GetValue());
+			Assert.Equal(5.5f, ((EventOutSFFloat)Out("sffloat")).GetValue());
 			Assert.Equal(4.5f, reached.GetValue());
 
-			Assert.Throws<InvalidEventOutException>(() => browser_.AddRoute(all, "nothing", target, "set_value"));
-			Assert.Throws<InvalidEventInException>(() => browser_.AddRoute(all, "sffloat_changed", target, "nothing"));
+			Assert.Throws<InvalidEventOutException>(() => browser_.AddRoute(all_, "nothing", target, "set_value"));
+			Assert.Throws<InvalidEventInException>(() => browser_.AddRoute(all_, "sffloat_changed", target, "nothing"));
 		}
 
 		[Fact]
 		public void Job11_BatchUpdates()
 		{
-			Node all = browser_.GetNode("ALL");
 			browser_.BeginUpdate();
-			((EventInSFInt32)all.GetEventIn("sfint32")).SetValue(11);
-			((EventInSFString)all.GetEventIn("sfstring")).SetValue("batched");
+			((EventInSFInt32)In("sfint32")).SetValue(11);
+			((EventInSFString)In("sfstring")).SetValue("batched");
 			browser_.EndUpdate();
-			Assert.Equal(11, ((EventOutSFInt32)all.GetEventOut("sfint32")).GetValue());
-			Assert.Equal("batched", ((EventOutSFString)all.GetEventOut("sfstring")).GetValue());
+			Assert.Equal(11, ((EventOutSFInt32)Out("sfint32")).GetValue());
+			Assert.Equal("batched", ((EventOutSFString)Out("sfstring")).GetValue());
 		}
 
 		[Fact]
