@@ -113,7 +113,10 @@ namespace InstantReality.AEI {
 		if (myHello.VersionMajor != 2)
 		    throw new IOException ("Incompatible EAI version");
 		
+		// The AEI message types register in BaseEvent's static fields; that must be done before
+		// the receive thread reads the first of them.
 		System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor (typeof (BaseEvent).TypeHandle);
+
 		// The dispatch threads start before the receive thread, so events already waiting in the
 		// socket always have a consumer.
 		listenerThread_ = new Thread (new ThreadStart (this.ListenerThread));
