@@ -204,6 +204,13 @@ namespace InstantReality.NET.Tests
 			EventInSFImage sfimage = (EventInSFImage)In("sfimage");
 			Assert.Throws<ArgumentOutOfRangeException>(() => sfimage.SetValue(1, 1, 0, new int[] { 0 }));
 			Assert.Throws<ArgumentOutOfRangeException>(() => sfimage.SetValue(1, 1, 5, new int[] { 0 }));
+
+			// A disposed node after a good one is refused, and leaves nothing behind to spoil the next send.
+			Node gone = browser_.GetNode("GROUP");
+			gone.Dispose();
+			Assert.Throws<InvalidNodeException>(() => ((EventInMFNode)In("mfnode")).SetValue(new Node[] { target, gone }));
+			((EventInSFFloat)In("sffloat")).SetValue(2.5f);
+			Assert.Equal(2.5f, ((EventOutSFFloat)Out("sffloat")).GetValue());
 		}
 
 		[Fact]
@@ -267,6 +274,11 @@ namespace InstantReality.NET.Tests
 			Assert.Equal(new int[] { 4, 5, 6 }, ints);
 			Assert.ThrowsAny<Exception>(() => int32.Get1Value(3));
 			Assert.ThrowsAny<Exception>(() => vec3f.Get1Value(2));
+			// A value of more than 32767 bytes.
+			int[] many = new int[10000];
+			many[9999] = 7;
+			((EventInMFInt32)In("mfint32")).SetValue(many);
+			Assert.Equal(many, int32.GetValue());
 
 			EventOutSFImage image = (EventOutSFImage)Out("sfimage");
 			int[] pixels = new int[2];

@@ -19,8 +19,9 @@ namespace Hermes
     public UInt16 ReadUInt16()
     {
       Byte[] buf = new Byte[2];
-      // A single Read may return fewer bytes than asked; the rest of the buffer then stays zero.
-      stream_.Read( buf, 0, 2 );
+      // ReadExactly reads until the buffer is full and throws EndOfStreamException if the stream
+      // ends first.
+      stream_.ReadExactly( buf, 0, 2 );
       if ( BitConverter.IsLittleEndian ) Array.Reverse( buf );
       return BitConverter.ToUInt16( buf, 0 );
     }
@@ -28,7 +29,7 @@ namespace Hermes
     public Int16 ReadInt16()
     {
       Byte[] buf = new Byte[2];
-      stream_.Read( buf, 0, 2 );
+      stream_.ReadExactly( buf, 0, 2 );
       if ( BitConverter.IsLittleEndian ) Array.Reverse( buf );
       return BitConverter.ToInt16( buf, 0 );
     }
@@ -36,7 +37,7 @@ namespace Hermes
     public UInt32 ReadUInt32()
     {
       Byte[] buf = new Byte[4];
-      stream_.Read( buf, 0, 4 );
+      stream_.ReadExactly( buf, 0, 4 );
       if ( BitConverter.IsLittleEndian ) Array.Reverse( buf );
       return BitConverter.ToUInt32( buf, 0 );
     }
@@ -44,7 +45,7 @@ namespace Hermes
     public Int32 ReadInt32()
     {
       Byte[] buf = new Byte[4];
-      stream_.Read( buf, 0, 4 );
+      stream_.ReadExactly( buf, 0, 4 );
       if ( BitConverter.IsLittleEndian ) Array.Reverse( buf );
       return BitConverter.ToInt32( buf, 0 );
     }
@@ -52,7 +53,7 @@ namespace Hermes
     public Single ReadSingle()
     {
       Byte[] buf = new Byte[4];
-      stream_.Read( buf, 0, 4 );
+      stream_.ReadExactly( buf, 0, 4 );
       if ( BitConverter.IsLittleEndian ) Array.Reverse( buf );
       return BitConverter.ToSingle( buf, 0 );
     }
@@ -60,7 +61,7 @@ namespace Hermes
     public Double ReadDouble()
     {
       Byte[] buf = new Byte[8];
-      stream_.Read( buf, 0, 8 );
+      stream_.ReadExactly( buf, 0, 8 );
       if ( BitConverter.IsLittleEndian ) Array.Reverse( buf );
       return BitConverter.ToDouble( buf, 0 );
     }
@@ -71,7 +72,7 @@ namespace Hermes
     public Single ReadFloat()
     {
       Byte[] buf = new Byte[4];
-      stream_.Read( buf, 0, 4 );
+      stream_.ReadExactly( buf, 0, 4 );
       if ( BitConverter.IsLittleEndian ) Array.Reverse( buf );
       return BitConverter.ToSingle( buf, 0 );
     }
@@ -85,26 +86,26 @@ namespace Hermes
       UInt16 length = ReadUInt16();
       if ( length == 0 ) return null;
       Byte[] buf = new Byte[length];
-      stream_.Read( buf, 0, length );
+      stream_.ReadExactly( buf, 0, length );
       return Encoding.UTF8.GetString( buf );
     }
 
     public Boolean ReadBoolean()
     {
-      // At end of stream ReadByte returns -1, which reads here as true.
-      return (stream_.ReadByte() != 0);
+      return (ReadByte() != 0);
     }
 
     public Byte ReadByte()
     {
-      // At end of stream the -1 becomes 255.
-      return (Byte) stream_.ReadByte();
+      int b = stream_.ReadByte();
+      if ( b < 0 ) throw new EndOfStreamException();
+      return (Byte) b;
     }
 
     public Byte[] ReadBytes(int length)
     {
       Byte[] buf = new Byte[length];
-      stream_.Read(buf, 0, length);
+      stream_.ReadExactly(buf, 0, length);
       return buf;
     }
 

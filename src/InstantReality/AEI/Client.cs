@@ -63,6 +63,10 @@ namespace InstantReality.AEI {
 	/// </summary>
 	Hashtable replies_ = new Hashtable ();
 	Thread receiveThread_ = null;
+	/// <summary>
+	/// Set when ReceiveThread ends, so no reply can come any more.
+	/// </summary>
+	volatile bool closed_ = false;
 
 	internal delegate void OutSlotDelegate (double ts);
 	/// <summary>
@@ -106,8 +110,7 @@ namespace InstantReality.AEI {
 		myHello.Send (stream_);
 		
 		Hermes.Event ev = Hermes.Event.Receive (stream_);
-		// Throws InvalidCastException when the first reply isn't a hello, and the catch below
-		// doesn't handle it.
+		// Throws InvalidCastException when the first reply isn't a hello.
 		myHello = (HelloEvent) ev;
 		
 		if (myHello.VersionMajor != 2)
@@ -138,9 +141,9 @@ namespace InstantReality.AEI {
 
 		receiveThread_.Start ();
  	    }
-	    catch (SocketException) {
-		// Only socket errors are cleaned up here. The partly opened connection and threads are
-		// released, then the original exception is rethrown.
+	    catch (Exception) {
+		// The partly opened connection and threads are released, then the original exception
+		// is rethrown.
 		try { Dispose (); }
 		catch { }
 
@@ -210,8 +213,7 @@ namespace InstantReality.AEI {
 	}
 	
 	/// <summary>
-	/// Blocks until the viewer answers. With no reply it waits forever, since WaitForReply has no
-	/// timeout.
+	/// Blocks until the viewer answers, or throws IOException once the connection is gone.
 	/// </summary>
 	public RegisterNodeReply RegisterNode (int executionContextHandle, string nodeName) {
     
@@ -276,8 +278,9 @@ namespace InstantReality.AEI {
 	    // sendValuesFlag_.
 	    setValueRequest_.RequestID = CreateRequestID();
     
-	    // Blocks until the previous batch is acknowledged. If the connection drops first, this
-	    // waits forever.
+	    // Blocks until the previous batch is acknowledged or the connection is gone.
+	    if (closed_)
+		throw new IOException ("Connection closed");
 	    sendValuesFlag_.WaitOne ();
 	    setValueRequest_.Send (stream_);
 	    setValueRequest_.Clear ();
@@ -341,11 +344,20 @@ namespace InstantReality.AEI {
 	    catch (ThreadAbortException) {
 		return;
 	    }
+	    finally {
+		// Wakes the callers waiting for a reply or for the previous batch's acknowledgement.
+		lock (replies_) {
+		    closed_ = true;
+		    Monitor.PulseAll (replies_);
+		}
+		sendValuesFlag_.Set ();
+	    }
 	}
 
 	/// <summary>
-	/// Waits with no timeout. Threads waiting for other IDs wake on every PulseAll and check again,
-	/// and the found reply is removed so the table doesn't grow.
+	/// Waits with no timeout while the connection stands; once it is gone, a missing reply throws
+	/// IOException. Threads waiting for other IDs wake on every PulseAll and check again, and the
+	/// found reply is removed so the table doesn't grow.
 	/// </summary>
 	public BaseEvent WaitForReply (int requestID) {
 
@@ -355,8 +367,11 @@ namespace InstantReality.AEI {
 		do {
 		    result = (BaseEvent) replies_[requestID];
 
-		    if (result == null)
+		    if (result == null) {
+			if (closed_)
+			    throw new IOException ("Connection closed");
 			Monitor.Wait (replies_);
+		    }
 		}
 		while (result == null);
 

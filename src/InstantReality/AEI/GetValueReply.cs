@@ -45,9 +45,8 @@ namespace InstantReality.AEI
 			if( this.data_ == null ) {
 				Event.AddFieldShort( binWriter, 0 );
 			} else {
-				// The length is sent as a short, so arrays longer than short.MaxValue are cut by
-				// the cast and the prefix no longer matches the bytes written.
-				Event.AddFieldShort( binWriter, (short)this.data_.Length );
+				// The length is sent as an unsigned short, so up to 65535 bytes.
+				Event.AddFieldUShort( binWriter, (ushort)this.data_.Length );
 				binWriter.Write( this.data_ );
 			}
 		}
@@ -56,10 +55,9 @@ namespace InstantReality.AEI
 		protected override void GetFields( IO.BinaryReader binReader ) {
 			base.GetFields( binReader );
 			
-			int length = Event.GetFieldShort( binReader );
+			int length = Event.GetFieldUShort( binReader );
 			
-			// A length of zero gives null, matching the writer; a negative short passed to
-			// ReadBytes throws.
+			// A length of zero gives null, matching the writer.
 			if( length == 0 ) {
 				this.data_ = null;
 			} else {

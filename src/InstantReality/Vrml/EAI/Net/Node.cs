@@ -15,7 +15,8 @@ internal sealed class Node : global::Vrml.EAI.Node, IDisposable {
 
     internal int Handle {
 	get {
-	    return internalNode_.handle_;
+	    // A disposed node gives 0, which the callers turn into InvalidNodeException.
+	    return internalNode_!=null ? internalNode_.handle_ : 0;
 	}
     }
 
@@ -80,7 +81,7 @@ internal sealed class Node : global::Vrml.EAI.Node, IDisposable {
     }
 
     public bool Equals(Node other) {
-	if (internalNode_==null || other.internalNode_==null) {
+	if (other==null || internalNode_==null || other.internalNode_==null) {
 	    return false;
 	}
 	return internalNode_.handle_ == other.internalNode_.handle_;

@@ -108,7 +108,7 @@ internal sealed class EventInMFColor : global::Vrml.EAI.Field.EventInMFColor {
     }
 
     public Boolean Equals(EventInMFColor other) {
-	return handle_ == other.handle_;
+	return other != null && handle_ == other.handle_;
     }
 
     public override int GetHashCode() {

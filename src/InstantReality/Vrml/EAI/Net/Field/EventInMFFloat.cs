@@ -69,7 +69,7 @@ internal sealed class EventInMFFloat : global::Vrml.EAI.Field.EventInMFFloat {
     }
 
     public Boolean Equals(EventInMFFloat other) {
-	return handle_ == other.handle_;
+	return other != null && handle_ == other.handle_;
     }
 
     public override int GetHashCode() {

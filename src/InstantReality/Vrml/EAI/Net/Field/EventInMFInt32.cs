@@ -69,7 +69,7 @@ internal sealed class EventInMFInt32 : global::Vrml.EAI.Field.EventInMFInt32 {
     }
 
     public Boolean Equals(EventInMFInt32 other) {
-	return handle_ == other.handle_;
+	return other != null && handle_ == other.handle_;
     }
 
     public override int GetHashCode() {

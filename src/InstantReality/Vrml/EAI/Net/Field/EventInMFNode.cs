@@ -36,6 +36,13 @@ internal sealed class EventInMFNode : global::Vrml.EAI.Field.EventInMFNode {
     public override void SetValue(global::Vrml.EAI.Node[] nodes) {
 	int handle;
 	try {
+	    // Every node is checked before anything is queued, so a bad one leaves the shared
+	    // request as it was.
+	    for (int n = 0; nodes != null && n < nodes.Length; n++) {
+		if (nodes[n] != null && ((Node)nodes[n]).Handle == 0) {
+		    throw new InvalidNodeException();
+		}
+	    }
 	    SetValueRequest setValueRequest = browser_.GetSetValueRequest();
 	    lock (setValueRequest) {
 		BigEndianBinaryWriter valueWriter =
@@ -69,7 +76,7 @@ internal sealed class EventInMFNode : global::Vrml.EAI.Field.EventInMFNode {
     }
 
     /// <summary>
-    /// Unlike SetValue, the handle is resolved before the lock, so an invalid node throws before
+    /// As in SetValue, the handle is resolved before the lock, so an invalid node throws before
     /// anything is queued.
     /// </summary>
     public override void Set1Value(int index, global::Vrml.EAI.Node node) {
@@ -104,7 +111,7 @@ internal sealed class EventInMFNode : global::Vrml.EAI.Field.EventInMFNode {
     }
 
     public Boolean Equals(EventInMFNode other) {
-	return handle_ == other.handle_;
+	return other != null && handle_ == other.handle_;
     }
 
     public override int GetHashCode() {

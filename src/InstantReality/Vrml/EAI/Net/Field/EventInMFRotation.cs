@@ -82,7 +82,7 @@ internal sealed class EventInMFRotation
     }
 
     public Boolean Equals(EventInMFRotation other) {
-	return handle_ == other.handle_;
+	return other != null && handle_ == other.handle_;
     }
 
     public override int GetHashCode() {

@@ -83,7 +83,7 @@ internal sealed class EventInMFString : global::Vrml.EAI.Field.EventInMFString {
     }
 
     public Boolean Equals(EventInMFString other) {
-	return handle_ == other.handle_;
+	return other != null && handle_ == other.handle_;
     }
 
     public override int GetHashCode() {

@@ -69,7 +69,7 @@ internal sealed class EventInMFTime : global::Vrml.EAI.Field.EventInMFTime {
     }
 
     public Boolean Equals(EventInMFTime other) {
-	return handle_ == other.handle_;
+	return other != null && handle_ == other.handle_;
     }
 
     public override int GetHashCode() {

@@ -77,7 +77,7 @@ internal sealed class EventInMFVec2f : global::Vrml.EAI.Field.EventInMFVec2f {
     }
 
     public Boolean Equals(EventInMFVec2f other) {
-	return handle_ == other.handle_;
+	return other != null && handle_ == other.handle_;
     }
 
     public override int GetHashCode() {

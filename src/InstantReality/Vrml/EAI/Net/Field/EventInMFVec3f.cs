@@ -97,7 +97,7 @@ internal sealed class EventInMFVec3f : global::Vrml.EAI.Field.EventInMFVec3f {
     return handle_ == ((EventInMFVec3f)other).handle_;
   }
   public bool Equals(EventInMFVec3f other) {
-    return handle_ == other.handle_;
+    return other != null && handle_ == other.handle_;
   }
 
   public override int GetHashCode() {

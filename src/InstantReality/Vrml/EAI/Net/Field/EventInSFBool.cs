@@ -47,7 +47,7 @@ internal sealed class EventInSFBool : global::Vrml.EAI.Field.EventInSFBool {
     return handle_ == ((EventInSFBool)other).handle_;
   }
   public bool Equals(EventInSFBool other) {
-    return handle_ == other.handle_;
+    return other != null && handle_ == other.handle_;
   }
 
   public override int GetHashCode () {

@@ -65,7 +65,7 @@ internal sealed class EventInSFColor : global::Vrml.EAI.Field.EventInSFColor {
     return handle_ == ((EventInSFColor)other).handle_;
   }
   public bool Equals(EventInSFColor other) {
-    return handle_ == other.handle_;
+    return other != null && handle_ == other.handle_;
   }
 
   public override int GetHashCode () {

@@ -52,7 +52,7 @@ internal sealed class EventInSFFloat : global::Vrml.EAI.Field.EventInSFFloat {
     return handle_ == ((EventInSFFloat)other).handle_;
   }
   public bool Equals(EventInSFFloat other) {
-    return handle_ == other.handle_;
+    return other != null && handle_ == other.handle_;
   }
 
   public override int GetHashCode () {

@@ -81,7 +81,7 @@ internal sealed class EventInSFImage : global::Vrml.EAI.Field.EventInSFImage {
     return handle_ == ((EventInSFImage)other).handle_;
   }
   public bool Equals(EventInSFImage other) {
-    return handle_ == other.handle_;
+    return other != null && handle_ == other.handle_;
   }
 
   public override int GetHashCode() {

@@ -52,7 +52,7 @@ internal sealed class EventInSFInt32 : global::Vrml.EAI.Field.EventInSFInt32 {
     return handle_ == ((EventInSFInt32)other).handle_;
   }
   public bool Equals(EventInSFInt32 other) {
-    return handle_ == other.handle_;
+    return other != null && handle_ == other.handle_;
   }
 
   public override int GetHashCode () {

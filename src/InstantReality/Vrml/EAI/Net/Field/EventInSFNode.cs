@@ -71,7 +71,7 @@ internal class EventInSFNode : global::Vrml.EAI.Field.EventInSFNode {
     return handle_ == ((EventInSFNode)other).handle_;
   }
   public bool Equals(EventInSFNode other) {
-    return handle_ == other.handle_;
+    return other != null && handle_ == other.handle_;
   }
 
   public override int GetHashCode () {

@@ -56,7 +56,7 @@ internal sealed class EventInSFRotation : global::Vrml.EAI.Field.EventInSFRotati
     return handle_ == ((EventInSFRotation)other).handle_;
   }
   public bool Equals(EventInSFRotation other) {
-    return handle_ == other.handle_;
+    return other != null && handle_ == other.handle_;
   }
 
   public override int GetHashCode () {

@@ -38,12 +38,12 @@ internal sealed class EventInSFString : global::Vrml.EAI.Field.EventInSFString {
 	Hermes.BigEndianBinaryWriter writer = request.AddValue(handle_);
 
         //  Write length in bytes.
-        writer.Write((short)(4 + bytes.Length));
+        writer.Write((ushort)(4 + bytes.Length));
 
         //  Write string in UTF-8.
         writer.Write(bytes.Length);
-        // Example: "héllo" is 6 bytes, so the length is 10. The field is a signed short, so it
-        // overflows above 32763 bytes.
+        // Example: "héllo" is 6 bytes, so the length is 10. The field is an unsigned short, so it
+        // overflows above 65531 bytes.
         writer.Write(bytes);
 
         //  Send request and read acknowledgment.
@@ -59,7 +59,7 @@ internal sealed class EventInSFString : global::Vrml.EAI.Field.EventInSFString {
     return handle_ == ((EventInSFString)other).handle_;
   }
   public bool Equals(EventInSFString other) {
-    return handle_ == other.handle_;
+    return other != null && handle_ == other.handle_;
   }
 
   public override int GetHashCode() {

@@ -51,7 +51,7 @@ internal sealed class EventInSFTime : global::Vrml.EAI.Field.EventInSFTime {
     return handle_ == ((EventInSFTime)other).handle_;
   }
   public bool Equals(EventInSFTime other) {
-    return handle_ == other.handle_;
+    return other != null && handle_ == other.handle_;
   }
 
   public override int GetHashCode () {

@@ -52,7 +52,7 @@ internal sealed class EventInSFVec2f : global::Vrml.EAI.Field.EventInSFVec2f {
     return handle_ == ((EventInSFVec2f)other).handle_;
   }
   public bool Equals(EventInSFVec2f other) {
-    return handle_ == other.handle_;
+    return other != null && handle_ == other.handle_;
   }
 
   public override int GetHashCode() {

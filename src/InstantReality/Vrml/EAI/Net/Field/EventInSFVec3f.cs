@@ -55,7 +55,7 @@ internal sealed class EventInSFVec3f : global::Vrml.EAI.Field.EventInSFVec3f {
     return handle_ == ((EventInSFVec3f)other).handle_;
   }
   public bool Equals(EventInSFVec3f other) {
-    return handle_ == other.handle_;
+    return other != null && handle_ == other.handle_;
   }
 
   public override int GetHashCode() {

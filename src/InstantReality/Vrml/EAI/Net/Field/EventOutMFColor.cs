@@ -188,7 +188,7 @@ internal sealed class EventOutMFColor : global::Vrml.EAI.Field.EventOutMFColor {
     return handle_ == ((EventOutMFColor)other).handle_;
   }
   public bool Equals(EventOutMFColor other) {
-    return handle_ == other.handle_;
+    return other != null && handle_ == other.handle_;
   }
 
   /// <summary>

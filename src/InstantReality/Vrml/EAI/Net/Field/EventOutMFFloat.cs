@@ -234,7 +234,7 @@ namespace InstantReality.Vrml.EAI.Net.Field
 		/// Two wrappers are equal when they share a handle, even if created separately.
 		/// </summary>
 		public bool Equals(EventOutMFFloat other) {
-			return handle_ == other.handle_;
+			return other != null && handle_ == other.handle_;
 		}
 		public override bool Equals(object other)
 		{

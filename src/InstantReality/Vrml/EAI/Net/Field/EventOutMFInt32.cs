@@ -227,7 +227,7 @@ namespace InstantReality.Vrml.EAI.Net.Field
 		
 		
 		public bool Equals(EventOutMFInt32 other) {
-			return handle_ == other.handle_;
+			return other != null && handle_ == other.handle_;
 		}
 		public override bool Equals(object other)
 		{

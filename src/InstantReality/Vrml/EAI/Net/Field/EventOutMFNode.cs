@@ -258,7 +258,7 @@ namespace InstantReality.Vrml.EAI.Net.Field
 		
 		
 		public bool Equals(EventOutMFNode other) {
-			return handle_ == other.handle_;
+			return other != null && handle_ == other.handle_;
 		}
 		public override bool Equals(object other)
 		{

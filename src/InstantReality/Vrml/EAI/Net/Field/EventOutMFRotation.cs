@@ -292,7 +292,7 @@ namespace InstantReality.Vrml.EAI.Net.Field
 		
 		
 		public bool Equals(EventOutMFRotation other) {
-			return handle_ == other.handle_;
+			return other != null && handle_ == other.handle_;
 		}
 		public override bool Equals(object other)
 		{

@@ -309,7 +309,7 @@ namespace InstantReality.Vrml.EAI.Net.Field
         /// </summary>
         public bool Equals(EventOutSFRotation other)
         {
-            return this.handle_ == other.handle_;
+            return other != null && this.handle_ == other.handle_;
         }
 
         /// <summary>

@@ -264,7 +264,7 @@ namespace InstantReality.Vrml.EAI.Net.Field
         /// </summary>
         public bool Equals(EventOutSFTime other)
         {
-            return this.handle_ == other.handle_;
+            return other != null && this.handle_ == other.handle_;
         }
 
         /// <summary>

@@ -297,7 +297,7 @@ namespace InstantReality.Vrml.EAI.Net.Field
         /// </summary>
         public bool Equals(EventOutSFVec2f other)
         {
-            return this.handle_ == other.handle_;
+            return other != null && this.handle_ == other.handle_;
         }
 
         /// <summary>

@@ -165,7 +165,7 @@ namespace InstantReality.Vrml.EAI.Net.Field
     
     public bool Equals(EventOutSFVec3f other)
     {
-      return handle_ == other.handle_;
+      return other != null && handle_ == other.handle_;
     }
     
     public override int GetHashCode()

@@ -180,9 +180,7 @@ namespace InstantReality.Vrml.EAI.Net.Field
 	   }
 	   
       public bool Equals (EventOutMFString other) {
-	      // Unlike the object overload, this one does not check for null before reading
-	      // other.handle_.
-	      return handle_ == other.handle_;
+	      return other != null && handle_ == other.handle_;
 	   }
 	   
       public override int GetHashCode () {
@@ -351,7 +349,7 @@ namespace InstantReality.Vrml.EAI.Net.Field
 	   }
 	   
       public bool Equals (EventOutMFTime other) {
-	      return handle_ == other.handle_;
+	      return other != null && handle_ == other.handle_;
 	   }
 	   
       public override int GetHashCode () {
@@ -560,7 +558,7 @@ namespace InstantReality.Vrml.EAI.Net.Field
 	   }
 	   
       public bool Equals (EventOutMFVec2f other) {
-	      return handle_ == other.handle_;
+	      return other != null && handle_ == other.handle_;
 	   }
 	   
       public override int GetHashCode () {
@@ -773,7 +771,7 @@ namespace InstantReality.Vrml.EAI.Net.Field
 	   }
 	   
       public bool Equals (EventOutMFVec3f other) {
-	      return handle_ == other.handle_;
+	      return other != null && handle_ == other.handle_;
 	   }
 	   
       public override int GetHashCode () {
