@@ -381,7 +381,7 @@ Field *dotNet_Node_GetEventOut(Node *nd, const char16_t *name, int32_t *type, in
 
 int32_t dotNet_MField_GetSize(Field *f) { LOCK; int n = f->n; UNLOCK; return n; }
 
-/* single values: SFBool is an int32 bool; SFVec3f uses the SFColor calls */
+/* single values: SFBool is an int32 bool */
 #define SF(T, C) \
 	void dotNet_##T##_SetValue(Field *f, C v) { set(f, 1, &v); } \
 	C dotNet_##T##_GetValue(Field *f) { C v; get1(f, 0, &v); return v; }
@@ -389,7 +389,7 @@ SF(SFBool, int32_t) SF(SFInt32, int32_t) SF(SFFloat, float) SF(SFTime, double) S
 #define SFA(T) \
 	void dotNet_##T##_SetValue(Field *f, const float *v) { set(f, 1, v); } \
 	void dotNet_##T##_GetValue(Field *f, float *v) { get1(f, 0, v); }
-SFA(SFColor) SFA(SFRotation) SFA(SFVec2f)
+SFA(SFColor) SFA(SFRotation) SFA(SFVec2f) SFA(SFVec3f)
 void dotNet_SFString_SetValue(Field *f, const char16_t *v) { set(f, 1, &v); }
 char16_t *dotNet_SFString_GetValue(Field *f) { return getstr(f, 0); }
 

@@ -319,8 +319,7 @@ namespace InstantReality.Vrml.EAI.Local
 		/// </summary>
 		~Browser()
 		{
-			// With disposing false, nothing is released on this path. All cleanup happens under
-			// Dispose(true).
+			// With disposing false, only the native listener and browser are released.
 			Dispose(false);
 		}
 
@@ -347,8 +346,8 @@ namespace InstantReality.Vrml.EAI.Local
 			// Man kann nur so oft Dispose oder Finalize aufrufen, wie das Bit gesetzt wurde
 			if(browser_ != IntPtr.Zero) {
 				// The order matters. Nodes go first, then the listener is stopped while browser_
-				// is still valid, then the native browser is released. Zeroing browser_ last makes
-				// a second Dispose a no-op.
+				// is still valid, then the native browser is released on both paths. Zeroing
+				// browser_ last makes a second Dispose a no-op.
 				if (disposing) { 
 					// give listeners a chance to pick up a final notification
 					RaiseEvent(BrowserEventArgs.SHUTDOWN);
@@ -369,20 +368,20 @@ namespace InstantReality.Vrml.EAI.Local
 #pragma warning disable 0618
 					onEvent_ = null;
 #pragma warning restore 0618
-					if(listener_ != IntPtr.Zero) {
-						internal_StopEvents(browser_,listener_);
-						listener_ = IntPtr.Zero;
-					}
-					// Dropped only after StopEvents, so native code cannot call a collected
-					// delegate.
-					raiseEventDelegate_ = null;
-
-					/// Call dispose on browser
-					internal_Dispose(browser_);
-
-					// Set bit: do not try twice to dispose an already disposed object
-					browser_ = IntPtr.Zero;
 				}
+				if(listener_ != IntPtr.Zero) {
+					internal_StopEvents(browser_,listener_);
+					listener_ = IntPtr.Zero;
+				}
+				// Dropped only after StopEvents, so native code cannot call a collected
+				// delegate.
+				raiseEventDelegate_ = null;
+
+				/// Call dispose on browser
+				internal_Dispose(browser_);
+
+				// Set bit: do not try twice to dispose an already disposed object
+				browser_ = IntPtr.Zero;
 			}
 		}
 		#endregion Dispose
@@ -708,12 +707,14 @@ namespace InstantReality.Vrml.EAI.Local
 			int action) {
 #pragma warning disable 0618
 			// For the same action, legacy delegates run before BrowserEvent handlers.
-			if(onEvent_ != null) {
-				onEvent_(new global::Vrml.EAI.Event.BrowserEvent(this,action));
+			BrowserDelegate onEvent = onEvent_;
+			if(onEvent != null) {
+				onEvent(new global::Vrml.EAI.Event.BrowserEvent(this,action));
 			}
 #pragma warning restore 0618
-			if(browserEvent_ != null) {
-				browserEvent_(this,new global::Vrml.EAI.Event.BrowserEventArgs(action));
+			BrowserEventHandler browserEvent = browserEvent_;
+			if(browserEvent != null) {
+				browserEvent(this,new global::Vrml.EAI.Event.BrowserEventArgs(action));
 			}
 		}
 		/// <summary>

@@ -179,7 +179,7 @@ namespace InstantReality.Vrml.EAI.Local
             // A zero handle means the node has no input field by that name.
             if (field == IntPtr.Zero)
             {
-                throw new InvalidEventInException("Node of type \"" + type_ + "\" does not have an EventIn \"" + name + "\"");
+                throw new InvalidEventInException("Node of type \"" + Type + "\" does not have an EventIn \"" + name + "\"");
             }
 
             // Maps the native type code to a wrapper. An unknown code throws before anything is
@@ -310,7 +310,7 @@ namespace InstantReality.Vrml.EAI.Local
             // A zero handle means the node has no output field by that name.
             if (field == IntPtr.Zero)
             {
-                throw new InvalidEventOutException("Node of type \"" + type_ + "\" does not have an EventOut \"" + name + "\"");
+                throw new InvalidEventOutException("Node of type \"" + Type + "\" does not have an EventOut \"" + name + "\"");
             }
 
             // An unknown type code throws before anything is cached.

@@ -157,7 +157,7 @@ namespace InstantReality.Vrml.EAI.Local
         /// <param name="other">The object to compare with this node.</param>
         public bool Equals(Node other)
         {
-            if (internalNode_ == null || other.internalNode_ == null)
+            if (other == null || internalNode_ == null || other.internalNode_ == null)
             {
                 return false;
             }

@@ -25,7 +25,7 @@ namespace InstantReality.Vrml.EAI.Local.Field {
 			this.field_ = field;
 		}
 
-		[DllImport("dotNET_link", EntryPoint = "dotNet_SFColor_SetValue", CharSet = CharSet.Unicode, CallingConvention = CallingConvention.Cdecl)]
+		[DllImport("dotNET_link", EntryPoint = "dotNet_SFVec3f_SetValue", CharSet = CharSet.Unicode, CallingConvention = CallingConvention.Cdecl)]
 		private static extern void internal_SetValue(
 			IntPtr field, float[] value);
 		#endregion

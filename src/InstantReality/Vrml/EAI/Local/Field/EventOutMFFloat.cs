@@ -288,14 +288,16 @@ namespace InstantReality.Vrml.EAI.Local.Field
 		/// </summary>
 		private void RaiseEvent(double timestamp)
 		{
-			if(onEvent_ != null) 
+			global::Vrml.EAI.Event.VrmlEventDelegate onEvent = onEvent_;
+			if(onEvent != null) 
         	{
-				onEvent_(new global::Vrml.EAI.Event.VrmlEvent(this, timestamp, userData_));
+				onEvent(new global::Vrml.EAI.Event.VrmlEvent(this, timestamp, userData_));
 			}
 
-			if(vrmlEvent_ != null) 
+			global::Vrml.EAI.Event.VrmlEventHandler vrmlEvent = vrmlEvent_;
+			if(vrmlEvent != null) 
 			{
-				vrmlEvent_(this, new global::Vrml.EAI.Event.VrmlEventArgs(timestamp, userData_));
+				vrmlEvent(this, new global::Vrml.EAI.Event.VrmlEventArgs(timestamp, userData_));
 			}
 		}
 		#endregion private functions

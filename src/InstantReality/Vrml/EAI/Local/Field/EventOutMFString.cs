@@ -322,11 +322,13 @@ namespace InstantReality.Vrml.EAI.Local.Field
         /// </summary>
         void RaiseEvent( double timestamp )
         {
-            if( this.onEventDelegates_ != null )
-                this.onEventDelegates_( new global::Vrml.EAI.Event.VrmlEvent( this, timestamp, this.userData_ ) );
+            VrmlEventDelegate onEventDelegates = this.onEventDelegates_;
+            if( onEventDelegates != null )
+                onEventDelegates( new global::Vrml.EAI.Event.VrmlEvent( this, timestamp, this.userData_ ) );
 
-            if( this.vrmlEventHandlers_ != null )
-                this.vrmlEventHandlers_( this, new VrmlEventArgs( timestamp, this.userData_ ) );
+            VrmlEventHandler vrmlEventHandlers = this.vrmlEventHandlers_;
+            if( vrmlEventHandlers != null )
+                vrmlEventHandlers( this, new VrmlEventArgs( timestamp, this.userData_ ) );
         }
         #endregion
 

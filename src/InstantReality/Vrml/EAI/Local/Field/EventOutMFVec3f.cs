@@ -339,10 +339,12 @@ namespace InstantReality.Vrml.EAI.Local.Field {
         /// VrmlEvent handlers, and both receive the userData_ current at the time of the event.
         /// </summary>
         void RaiseEvent(double timestamp) {
-            if (onEvent_ != null)
-                onEvent_(new VrmlEvent(this, timestamp, userData_));
-            if (vrmlEvent_ != null)
-                vrmlEvent_(this, new VrmlEventArgs(timestamp, userData_));
+            global::Vrml.EAI.Event.VrmlEventDelegate onEvent = onEvent_;
+            if (onEvent != null)
+                onEvent(new VrmlEvent(this, timestamp, userData_));
+            global::Vrml.EAI.Event.VrmlEventHandler vrmlEvent = vrmlEvent_;
+            if (vrmlEvent != null)
+                vrmlEvent(this, new VrmlEventArgs(timestamp, userData_));
 		}
 		#endregion
 	}

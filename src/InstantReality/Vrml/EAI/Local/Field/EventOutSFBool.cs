@@ -219,11 +219,13 @@ internal sealed class EventOutSFBool : global::Vrml.EAI.Field.EventOutSFBool, ID
 
 		// Deprecated delegates run before VrmlEvent handlers. Both read userData_ when the event
 		// arrives, so a UserData change applies from the next event on.
-		if ( onEvent_ != null )
-			onEvent_( new VrmlEvent( this, timestamp, userData_ ) );
+		VrmlEventDelegate onEvent = onEvent_;
+		if ( onEvent != null )
+			onEvent( new VrmlEvent( this, timestamp, userData_ ) );
 
-		if ( vrmlEvent_ != null ) {
-			vrmlEvent_( this, new VrmlEventArgs( timestamp, userData_ ) );
+		VrmlEventHandler vrmlEvent = vrmlEvent_;
+		if ( vrmlEvent != null ) {
+			vrmlEvent( this, new VrmlEventArgs( timestamp, userData_ ) );
 		}
     }
 
@@ -292,7 +294,7 @@ internal sealed class EventOutSFBool : global::Vrml.EAI.Field.EventOutSFBool, ID
 
 
     public bool Equals( EventOutSFBool other ) {
-        return field_ == other.field_;
+        return other != null && field_ == other.field_;
     }
 
 

@@ -237,11 +237,13 @@ internal sealed class EventOutSFColor : global::Vrml.EAI.Field.EventOutSFColor, 
 
 		// Deprecated delegates are invoked first, then VrmlEvent handlers. Each gets userData_ as
 		// it is when the event arrives.
-		if ( onEvent_ != null )
-			onEvent_( new VrmlEvent( this, timestamp, userData_ ) );
+		VrmlEventDelegate onEvent = onEvent_;
+		if ( onEvent != null )
+			onEvent( new VrmlEvent( this, timestamp, userData_ ) );
 
-		if ( vrmlEvent_ != null ) {
-			vrmlEvent_( this, new VrmlEventArgs( timestamp, userData_ ) );
+		VrmlEventHandler vrmlEvent = vrmlEvent_;
+		if ( vrmlEvent != null ) {
+			vrmlEvent( this, new VrmlEventArgs( timestamp, userData_ ) );
 		}
     }
 

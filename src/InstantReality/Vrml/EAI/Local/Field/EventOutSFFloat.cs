@@ -217,11 +217,13 @@ internal sealed class EventOutSFFloat : global::Vrml.EAI.Field.EventOutSFFloat, 
 
 		// Deprecated delegates run before VrmlEvent handlers. userData_ is read per event, so a
 		// new UserData value shows up on the next event.
-		if ( onEvent_ != null )
-			onEvent_( new VrmlEvent( this, timestamp, userData_ ) );
+		VrmlEventDelegate onEvent = onEvent_;
+		if ( onEvent != null )
+			onEvent( new VrmlEvent( this, timestamp, userData_ ) );
 
-		if ( vrmlEvent_ != null ) {
-			vrmlEvent_( this, new VrmlEventArgs( timestamp, userData_ ) );
+		VrmlEventHandler vrmlEvent = vrmlEvent_;
+		if ( vrmlEvent != null ) {
+			vrmlEvent( this, new VrmlEventArgs( timestamp, userData_ ) );
 		}
     }
 

@@ -241,14 +241,16 @@ namespace InstantReality.Vrml.EAI.Local.Field
 		private void RaiseEvent (double timestamp)
 		{
 			#pragma warning disable 618
-			if (onEvent_ != null) 
+			VrmlEventDelegate onEvent = onEvent_;
+			if (onEvent != null) 
 			{
-				onEvent_ (new VrmlEvent (this, timestamp, userData_));
+				onEvent (new VrmlEvent (this, timestamp, userData_));
 			}
 			#pragma warning restore 618
-			if (vrmlEvent_ != null) 
+			VrmlEventHandler vrmlEvent = vrmlEvent_;
+			if (vrmlEvent != null) 
 			{
-				vrmlEvent_ (this, new global::Vrml.EAI.Event.VrmlEventArgs (timestamp, userData_));
+				vrmlEvent (this, new global::Vrml.EAI.Event.VrmlEventArgs (timestamp, userData_));
 			}
 		}
 

@@ -179,8 +179,9 @@ namespace InstantReality.Vrml.EAI.Local.Field
     /// </summary>
     private void RaiseEvent(double timestamp)
     {
-      if (onEvent_ != null)
-        onEvent_(new VrmlEvent(this,timestamp,userData_));
+      VrmlEventDelegate onEvent = onEvent_;
+      if (onEvent != null)
+        onEvent(new VrmlEvent(this,timestamp,userData_));
 
       VrmlEventHandler vrmlHandler = vrmlEvent_;
       if (vrmlHandler != null)
@@ -195,7 +196,7 @@ namespace InstantReality.Vrml.EAI.Local.Field
 
     private InternalNode node_;
 
-    [DllImport(@"dotNET_link",CharSet=CharSet.Unicode,CallingConvention=CallingConvention.Cdecl,EntryPoint="dotNet_SFColor_GetValue")]
+    [DllImport(@"dotNET_link",CharSet=CharSet.Unicode,CallingConvention=CallingConvention.Cdecl,EntryPoint="dotNet_SFVec3f_GetValue")]
     private extern static void internal_GetValue(IntPtr field, [Out][MarshalAs(UnmanagedType.LPArray,SizeConst=3)] float[] value);
 
     [DllImport(@"dotNET_link",CharSet=CharSet.Unicode,CallingConvention=CallingConvention.Cdecl,EntryPoint="dotNet_Field_StartEvents")]
