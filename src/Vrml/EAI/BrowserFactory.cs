@@ -86,9 +86,9 @@ namespace Vrml.EAI
 		    
 		    ConstructorInfo ci = factoryType.GetConstructor (Type.EmptyTypes);
 		    
-		    // The "as" cast gives null when the configured type doesn't derive from
-		    // BrowserFactoryImpl. That null is cached and then fails in GetBrowser.
-		    browserFactoryImpl_ = ci.Invoke (null) as BrowserFactoryImpl;
+		    // A configured type that doesn't derive from BrowserFactoryImpl fails this cast, which
+		    // the catch turns into NotSupportedException; nothing is cached.
+		    browserFactoryImpl_ = (BrowserFactoryImpl) ci.Invoke (null);
 
 		    return browserFactoryImpl_;
 		}
