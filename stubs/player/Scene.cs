@@ -8,6 +8,7 @@ using System.IO;
 using System.Text;
 using System.Text.RegularExpressions;
 using Hermes;
+using InstantReality.AEI;
 
 namespace Player
 {
@@ -111,8 +112,9 @@ namespace Player
 		{
 			if (node != null)
 				foreach (Field f in node.Fields)
-					if (f.Name == name && (f.Access == 3 || f.Access == (output ? 4 : 1))
-						|| f.Access == 3 && name == (output ? f.Name + "_changed" : "set_" + f.Name))
+					if (f.Name == name && (f.Access == RegisterFieldReply.INPUT_OUTPUT
+							|| f.Access == (output ? RegisterFieldReply.OUTPUT_ONLY : RegisterFieldReply.INPUT_ONLY))
+						|| f.Access == RegisterFieldReply.INPUT_OUTPUT && name == (output ? f.Name + "_changed" : "set_" + f.Name))
 						return f;
 			return null;
 		}

@@ -9,8 +9,7 @@ namespace InstantReality.AEI {
     /// </summary>
     internal class BaseEvent : Hermes.Event {
 	/// <summary>
-	/// Wire type code. It must equal the code in type_BaseEvent_ and must not clash with codes 224
-	/// to 245 below.
+	/// Wire type code. It must not clash with the subclasses' codes, 224 to 245.
 	/// </summary>
 	public const short TYPE_ID = 223;
 
@@ -65,30 +64,27 @@ namespace InstantReality.AEI {
 	/// each code must be unique.
 	/// </summary>
 	public static EventType type_BaseEvent_ = new EventType("AEI::BaseEvent",TYPE_ID,typeof(BaseEvent));	
-	public static EventType type_RegisterNodeRequest_ = new EventType("AEI::RegisterNodeRequest",(short)224,typeof(RegisterNodeRequest));	
-	public static EventType type_RegisterNodeReply_ = new EventType("AEI::RegisterNodeReply",(short)225,typeof(RegisterNodeReply));	
-	public static EventType type_HandleEvent_ = new EventType("AEI::HandleEvent",(short)226,typeof(HandleEvent));	
-	public static EventType type_RouteRequest_ = new EventType("AEI::RouteRequest",(short)227,typeof(RouteRequest));	
-	public static EventType type_StatusReply_ = new EventType("AEI::StatusReply",(short)228,typeof(StatusReply));	
-	public static EventType type_RegisterFieldRequest_ = new EventType("AEI::RegisterFieldRequest",(short)229,typeof(RegisterFieldRequest));	
-	public static EventType type_RegisterFieldReply_ = new EventType("AEI::RegisterFieldReply",(short)230,typeof(RegisterFieldReply));	
-	public static EventType type_GetSizeRequest_ = new EventType("AEI::GetSizeRequest",(short)231,typeof(GetSizeRequest));	
-	public static EventType type_GetSizeReply_ = new EventType("AEI::GetSizeReply",(short)232,typeof(GetSizeReply));	
-	public static EventType type_SetValueRequest_ = new EventType("AEI::SetValueRequest",(short)233,typeof(SetValueRequest));	
-	public static EventType type_SetValueReply_ = new EventType("AEI::SetValueReply",(short)234,typeof(SetValueReply));	
-	public static EventType type_GetValueRequest_ = new EventType("AEI::GetValueRequest",(short)235,typeof(GetValueRequest));	
-	public static EventType type_GetValueReply_ = new EventType("AEI::GetValueReply",(short)236,typeof(GetValueReply));	
-	public static EventType type_CreateVrmlFromStringRequest_ = new EventType("AEI::CreateVrmlFromStringRequest",(short)237,typeof(CreateVrmlFromStringRequest));	
-	public static EventType type_CreateVrmlFromUrlRequest_ = new EventType("AEI::CreateVrmlFromUrlRequest",(short)238,typeof(CreateVrmlFromUrlRequest));	
-	public static EventType type_ReplaceWorldEvent_ = new EventType("AEI::ReplaceWorldEvent",(short)239,typeof(ReplaceWorldEvent));	
-	public static EventType type_LoadUrlRequest_ = new EventType("AEI::LoadUrlRequest",(short)240,typeof(LoadUrlRequest));	
-	public static EventType type_SetDescriptionEvent_ = new EventType("AEI::SetDescriptionEvent",(short)241,typeof(SetDescriptionEvent));	
-	public static EventType type_GetSysInfoRequest_ = new EventType("AEI::GetSysInfoRequest",(short)242,typeof(GetSysInfoRequest));	
-	public static EventType type_GetSysInfoReply_ = new EventType("AEI::GetSysInfoReply",(short)243,typeof(GetSysInfoReply));	
-	public static EventType type_OutSlotChangedEvent_ = new EventType("AEI::OutSlotChangedEvent",(short)244,typeof(OutSlotChangedEvent));	
-	/// <summary>
-	/// The code 245 here must equal BrowserEvent.TYPE_ID.
-	/// </summary>
-	public static EventType type_BrowserEvent_ = new EventType("AEI::BrowserEvent",(short)245,typeof(BrowserEvent));
+	public static EventType type_RegisterNodeRequest_ = new EventType("AEI::RegisterNodeRequest",RegisterNodeRequest.TYPE_ID,typeof(RegisterNodeRequest));	
+	public static EventType type_RegisterNodeReply_ = new EventType("AEI::RegisterNodeReply",RegisterNodeReply.TYPE_ID,typeof(RegisterNodeReply));	
+	public static EventType type_HandleEvent_ = new EventType("AEI::HandleEvent",HandleEvent.TYPE_ID,typeof(HandleEvent));	
+	public static EventType type_RouteRequest_ = new EventType("AEI::RouteRequest",RouteRequest.TYPE_ID,typeof(RouteRequest));	
+	public static EventType type_StatusReply_ = new EventType("AEI::StatusReply",StatusReply.TYPE_ID,typeof(StatusReply));	
+	public static EventType type_RegisterFieldRequest_ = new EventType("AEI::RegisterFieldRequest",RegisterFieldRequest.TYPE_ID,typeof(RegisterFieldRequest));	
+	public static EventType type_RegisterFieldReply_ = new EventType("AEI::RegisterFieldReply",RegisterFieldReply.TYPE_ID,typeof(RegisterFieldReply));	
+	public static EventType type_GetSizeRequest_ = new EventType("AEI::GetSizeRequest",GetSizeRequest.TYPE_ID,typeof(GetSizeRequest));	
+	public static EventType type_GetSizeReply_ = new EventType("AEI::GetSizeReply",GetSizeReply.TYPE_ID,typeof(GetSizeReply));	
+	public static EventType type_SetValueRequest_ = new EventType("AEI::SetValueRequest",SetValueRequest.TYPE_ID,typeof(SetValueRequest));	
+	public static EventType type_SetValueReply_ = new EventType("AEI::SetValueReply",SetValueReply.TYPE_ID,typeof(SetValueReply));	
+	public static EventType type_GetValueRequest_ = new EventType("AEI::GetValueRequest",GetValueRequest.TYPE_ID,typeof(GetValueRequest));	
+	public static EventType type_GetValueReply_ = new EventType("AEI::GetValueReply",GetValueReply.TYPE_ID,typeof(GetValueReply));	
+	public static EventType type_CreateVrmlFromStringRequest_ = new EventType("AEI::CreateVrmlFromStringRequest",CreateVrmlFromStringRequest.TYPE_ID,typeof(CreateVrmlFromStringRequest));	
+	public static EventType type_CreateVrmlFromUrlRequest_ = new EventType("AEI::CreateVrmlFromUrlRequest",CreateVrmlFromUrlRequest.TYPE_ID,typeof(CreateVrmlFromUrlRequest));	
+	public static EventType type_ReplaceWorldEvent_ = new EventType("AEI::ReplaceWorldEvent",ReplaceWorldEvent.TYPE_ID,typeof(ReplaceWorldEvent));	
+	public static EventType type_LoadUrlRequest_ = new EventType("AEI::LoadUrlRequest",LoadUrlRequest.TYPE_ID,typeof(LoadUrlRequest));	
+	public static EventType type_SetDescriptionEvent_ = new EventType("AEI::SetDescriptionEvent",SetDescriptionEvent.TYPE_ID,typeof(SetDescriptionEvent));	
+	public static EventType type_GetSysInfoRequest_ = new EventType("AEI::GetSysInfoRequest",GetSysInfoRequest.TYPE_ID,typeof(GetSysInfoRequest));	
+	public static EventType type_GetSysInfoReply_ = new EventType("AEI::GetSysInfoReply",GetSysInfoReply.TYPE_ID,typeof(GetSysInfoReply));	
+	public static EventType type_OutSlotChangedEvent_ = new EventType("AEI::OutSlotChangedEvent",OutSlotChangedEvent.TYPE_ID,typeof(OutSlotChangedEvent));	
+	public static EventType type_BrowserEvent_ = new EventType("AEI::BrowserEvent",BrowserEvent.TYPE_ID,typeof(BrowserEvent));
     }
 }

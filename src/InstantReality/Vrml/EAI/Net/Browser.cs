@@ -201,9 +201,9 @@ namespace InstantReality.Vrml.EAI.Net
       StatusReply reply = (StatusReply)WaitForReply(id);
       // Status 1 is success and 4 means no URL could be loaded. Any other status is reported as a
       // connection failure.
-      if (reply.Status == 4)
+      if (reply.Status == StatusReply.STATUS_INVALID_URL)
         throw new InvalidURLException("Cannot load any of the URLs");
-      if (reply.Status != 1)
+      if (reply.Status != StatusReply.STATUS_OK)
         throw new ConnectionException();
 
       // it worked, nothing to return
@@ -259,11 +259,11 @@ namespace InstantReality.Vrml.EAI.Net
         // check reply
         StatusReply reply = (StatusReply)WaitForReply(id);
         // Status 3 means eventIn is not valid on the target node.
-        if (reply.Status == 4)
+        if (reply.Status == StatusReply.STATUS_INVALID_URL)
           throw new InvalidURLException();
-        if (reply.Status == 3)
+        if (reply.Status == StatusReply.STATUS_UNKNOWN_INSLOT)
           throw new global::Vrml.EAI.Field.InvalidEventInException();
-        if (reply.Status != 1)
+        if (reply.Status != StatusReply.STATUS_OK)
           throw new ConnectionException();
 
         // it worked, nothing to return
@@ -299,11 +299,11 @@ namespace InstantReality.Vrml.EAI.Net
         StatusReply reply = (StatusReply)WaitForReply(id);
         // Status 3 points at eventIn and 2 at eventOut. Both checks come before the generic
         // failure check so the more specific exception wins.
-        if (reply.Status == 3)
+        if (reply.Status == StatusReply.STATUS_UNKNOWN_INSLOT)
           throw new global::Vrml.EAI.Field.InvalidEventInException();
-        if (reply.Status == 2)
+        if (reply.Status == StatusReply.STATUS_UNKNOWN_OUTSLOT)
           throw new global::Vrml.EAI.Field.InvalidEventOutException();
-        if (reply.Status != 1)
+        if (reply.Status != StatusReply.STATUS_OK)
           throw new ConnectionException();
 
         // it worked, nothing to return
@@ -329,11 +329,11 @@ namespace InstantReality.Vrml.EAI.Net
 
         // check reply
         StatusReply reply = (StatusReply)WaitForReply(id);
-        if (reply.Status == 3)
+        if (reply.Status == StatusReply.STATUS_UNKNOWN_INSLOT)
           throw new global::Vrml.EAI.Field.InvalidEventInException();
-        if (reply.Status == 2)
+        if (reply.Status == StatusReply.STATUS_UNKNOWN_OUTSLOT)
           throw new global::Vrml.EAI.Field.InvalidEventOutException();
-        if (reply.Status != 1)
+        if (reply.Status != StatusReply.STATUS_OK)
           throw new ConnectionException();
 
         // it worked, nothing to return
@@ -390,10 +390,10 @@ namespace InstantReality.Vrml.EAI.Net
       // Only actions 1 to 4 reach subscribers; any other value is dropped silently.
       switch (action)
       {
-        case 1: action = 1; break;
-        case 2: action = 2; break;
-        case 3: action = 3; break;
-        case 4: action = 4; break;
+        case InstantReality.AEI.BrowserEvent.ACTION_INITIALIZED: action = BrowserEventArgs.INITIALIZED; break;
+        case InstantReality.AEI.BrowserEvent.ACTION_SHUTDOWN: action = BrowserEventArgs.SHUTDOWN; break;
+        case InstantReality.AEI.BrowserEvent.ACTION_URL_ERROR: action = BrowserEventArgs.URL_ERROR; break;
+        case InstantReality.AEI.BrowserEvent.ACTION_CONNECTION_ERROR: action = BrowserEventArgs.CONNECTION_ERROR; break;
         default: return;
       }
 
@@ -479,7 +479,7 @@ namespace InstantReality.Vrml.EAI.Net
       if (del == null)
       {
         outSlotDelegates_[outSlot] = outSlotDelegate;
-        SendEvent(new HandleEvent(CreateRequestID(),4,outSlot));
+        SendEvent(new HandleEvent(CreateRequestID(),HandleEvent.TYPE_REGISTER_OUTSLOT_INTEREST,outSlot));
       }
       else
       {
@@ -499,7 +499,7 @@ namespace InstantReality.Vrml.EAI.Net
       if (del == null)
       {
         outSlotDelegates_.Remove(outSlot);
-        SendEvent(new HandleEvent(CreateRequestID(),5,outSlot));
+        SendEvent(new HandleEvent(CreateRequestID(),HandleEvent.TYPE_UNREGISTER_OUTSLOT_INTEREST,outSlot));
       }
       else
         outSlotDelegates_[outSlot] = del;
