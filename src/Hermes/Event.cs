@@ -20,7 +20,7 @@ namespace Hermes
 
     public Event()
     {
-      senderID_ = (Int16) 0;
+      senderID_ = 0;
     }
 
     public Int16 SenderID
@@ -93,9 +93,8 @@ namespace Hermes
       BinaryReader  messageReader = new BinaryReader( msgStream );
 
       // read Magic
-	   byte[] array = messageReader.ReadBytes(magic_.Length);
-      string v = Encoding.UTF8.GetString( array ); 
-      if ( v != magic_ ) throw new IOException("Not a Hermes Event");
+      string magic = Encoding.UTF8.GetString( messageReader.ReadBytes( magic_.Length ) );
+      if ( magic != magic_ ) throw new IOException("Not a Hermes Event");
 
       Int32 expected = GetFieldInt( messageReader );
       Int16 id = GetFieldShort( messageReader );
@@ -238,7 +237,7 @@ namespace Hermes
     {
       UInt16 length = GetFieldUShort(binReader);
       if ( length == 0 ) return null;
-      byte[] data = binReader.ReadBytes((int)length);
+      byte[] data = binReader.ReadBytes(length);
       return Encoding.UTF8.GetString(data);
     }
 

@@ -55,9 +55,7 @@ namespace Vrml.EAI
 	    {
 		// Every failure while locating or creating the factory comes back as a
 		// NotSupportedException, so callers can't tell a missing class from a constructor error.
-		BrowserFactoryImpl b = DetermineBrowserFactoryImpl ();
-
-		return b.GetBrowser (address, port);
+		return DetermineBrowserFactoryImpl ().GetBrowser (address, port);
 	    }
 
 	    /// <summary>

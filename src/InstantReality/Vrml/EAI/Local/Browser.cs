@@ -409,7 +409,7 @@ namespace InstantReality.Vrml.EAI.Local
 
 						// Nodes must belong to this browser, because a native pointer from another
 						// browser is meaningless here.
-						if(rNode == null || (Browser)rNode.browser_ != this)  {
+						if(rNode == null || rNode.browser_ != this)  {
 							throw new InvalidNodeException();
 						}
 
@@ -497,7 +497,7 @@ namespace InstantReality.Vrml.EAI.Local
 				IntPtr node = Marshal.ReadIntPtr(childNodes,IntPtr.Size*index);
 				// AcquireNode reuses the cached InternalNode and bumps its count when the pointer
 				// was seen before.
-				nodes[index] = (Local.Node) AcquireNode(node);
+				nodes[index] = AcquireNode(node);
 			}
 
 			// Only the pointer array is freed, and only after every entry has been read.
@@ -531,7 +531,7 @@ namespace InstantReality.Vrml.EAI.Local
 				// A null node throws NullReferenceException here, which the catch does not
 				// convert.
 				InternalNode rNode = ((Local.Node)node).internalNode_;
-				if(rNode == null || (Browser)rNode.browser_ != this) {
+				if(rNode == null || rNode.browser_ != this) {
 					throw new InvalidNodeException();
 				}
 				IntPtr rNative = rNode.node_;
@@ -596,7 +596,7 @@ namespace InstantReality.Vrml.EAI.Local
 				}
 
 				InternalNode rFromNode = ((Local.Node)fromNode).internalNode_;
-				if(rFromNode == null || (Browser)rFromNode.browser_ != this) {
+				if(rFromNode == null || rFromNode.browser_ != this) {
 					throw new InvalidNodeException();
 				}
 				IntPtr rFromNative = rFromNode.node_;
@@ -608,7 +608,7 @@ namespace InstantReality.Vrml.EAI.Local
 				}
 
 				InternalNode rToNode = ((Local.Node)toNode).internalNode_;
-				if(rToNode == null || (Browser)rToNode.browser_ != this) {
+				if(rToNode == null || rToNode.browser_ != this) {
 					throw new InvalidNodeException();
 				}
 				IntPtr rToNative = rToNode.node_;
@@ -646,7 +646,7 @@ namespace InstantReality.Vrml.EAI.Local
 				}
 
 				InternalNode rFromNode = ((Local.Node)fromNode).internalNode_;
-				if(rFromNode == null || (Browser)rFromNode.browser_ != this) {
+				if(rFromNode == null || rFromNode.browser_ != this) {
 					throw new InvalidNodeException();
 				}
 				IntPtr rFromNative = rFromNode.node_;
@@ -658,7 +658,7 @@ namespace InstantReality.Vrml.EAI.Local
 				}
 
 				InternalNode rToNode = ((Local.Node)toNode).internalNode_;
-				if(rToNode == null || (Browser)rToNode.browser_ != this) {
+				if(rToNode == null || rToNode.browser_ != this) {
 					throw new InvalidNodeException();
 				}
 				IntPtr rToNative = rToNode.node_;

@@ -84,7 +84,7 @@ namespace InstantReality.Vrml.EAI.Local.Field {
 					// The node must belong to the same browser as this field's node, compared by
 					// reference.
 					if (internalNode == null ||
-						(object)internalNode.browser_ != (object)node_.browser_) {
+						internalNode.browser_ != node_.browser_) {
 						throw new InvalidNodeException();
 					}
 					ptr = internalNode.node_;

@@ -200,7 +200,7 @@ namespace InstantReality.Vrml.EAI.Local.Field
 			if (field_ == IntPtr.Zero) throw new global::Vrml.EAI.Field.InvalidEventOutException();
 
             int numValues;
-            IntPtr pInt = internal_GetValue(field_, out numValues);
+            IntPtr pointer = internal_GetValue(field_, out numValues);
 
             // One float[3] per colour: a field of 4 colours gives 4 rows of 3 floats.
             float[][] values = new float[numValues][];
@@ -208,11 +208,11 @@ namespace InstantReality.Vrml.EAI.Local.Field
             for (int i = 0; i < numValues; i++)
             {
                 values[i] = new float[3];
-                Marshal.Copy(pInt, values[i], 0, 3);
+                Marshal.Copy(pointer, values[i], 0, 3);
                 // Each triplet is 3 floats of 4 bytes, so colour i starts 12 * i bytes in, and the
                 // third colour starts at byte 24. ToInt64 keeps the arithmetic valid for 64-bit
                 // pointers.
-                pInt = new IntPtr(pInt.ToInt64() + 3 * 4);
+                pointer = new IntPtr(pointer.ToInt64() + 3 * 4);
             }
             return values;
 		}
@@ -229,14 +229,14 @@ namespace InstantReality.Vrml.EAI.Local.Field
             if (field_ == IntPtr.Zero) throw new global::Vrml.EAI.Field.InvalidEventOutException();
 
             int numValues;
-            IntPtr pInt = internal_GetValue(field_, out numValues);
+            IntPtr pointer = internal_GetValue(field_, out numValues);
 
             // There is no size check, so vec needs at least numValues rows, each holding three or
             // more floats.
             for (int i = 0; i < numValues; i++)
             {
-                Marshal.Copy(pInt, vec[i], 0, 3);
-                pInt = new IntPtr(pInt.ToInt64() + 3 * 4);
+                Marshal.Copy(pointer, vec[i], 0, 3);
+                pointer = new IntPtr(pointer.ToInt64() + 3 * 4);
             }
 
 		}
@@ -246,12 +246,12 @@ namespace InstantReality.Vrml.EAI.Local.Field
 			if (field_ == IntPtr.Zero) throw new global::Vrml.EAI.Field.InvalidEventOutException();
 
             int numValues;
-            IntPtr pInt = internal_GetValue(field_, out numValues);
+            IntPtr pointer = internal_GetValue(field_, out numValues);
  
             // The copy is flat, so vec needs numValues * 3 floats: 4 colours fill vec[0] through
             // vec[11]. The guard avoids touching the pointer when the field is empty.
             if (numValues>0)
-                Marshal.Copy(pInt, vec, 0, numValues * 3);
+                Marshal.Copy(pointer, vec, 0, numValues * 3);
 
 		}
 

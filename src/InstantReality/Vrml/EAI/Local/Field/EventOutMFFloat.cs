@@ -190,12 +190,12 @@ namespace InstantReality.Vrml.EAI.Local.Field
 			if (field_ == IntPtr.Zero) throw new global::Vrml.EAI.Field.InvalidEventOutException();
 
             int numValues;
-            IntPtr pInt = internal_GetValue(field_, out numValues);
+            IntPtr pointer = internal_GetValue(field_, out numValues);
             float[] retVal = new float[numValues];
             // When the field is empty, an empty array is returned and the native pointer is never
             // read.
             if (numValues>0)
-                Marshal.Copy(pInt, retVal, 0, numValues);
+                Marshal.Copy(pointer, retVal, 0, numValues);
 
 			return retVal;
 		}
@@ -211,12 +211,12 @@ namespace InstantReality.Vrml.EAI.Local.Field
 			if (field_ == IntPtr.Zero) throw new global::Vrml.EAI.Field.InvalidEventOutException();
 
             int numValues;
-            IntPtr pInt = internal_GetValue(field_, out numValues);
+            IntPtr pointer = internal_GetValue(field_, out numValues);
  
             // vec must hold at least numValues floats; for a field of 5 values, vec[0] through
             // vec[4] are written.
             if (numValues>0)
-                Marshal.Copy(pInt, vec, 0, numValues);
+                Marshal.Copy(pointer, vec, 0, numValues);
 		}
 
 

@@ -92,27 +92,27 @@ namespace InstantReality.Vrml.EAI.Local.Field
             {
                 // This is a lock-free combine. It retries until no other thread has replaced the
                 // list between the read and the exchange.
-                VrmlEventHandler tmp = this.vrmlEventHandlers_;
-                VrmlEventHandler tmp2;
+                VrmlEventHandler current = this.vrmlEventHandlers_;
+                VrmlEventHandler previous;
 
                 do
                 {
-                    tmp2 = tmp;
-                    tmp = System.Threading.Interlocked.CompareExchange( ref this.vrmlEventHandlers_, (VrmlEventHandler) Delegate.Combine( tmp2, value ), tmp );
+                    previous = current;
+                    current = System.Threading.Interlocked.CompareExchange( ref this.vrmlEventHandlers_, (VrmlEventHandler) Delegate.Combine( previous, value ), current );
                 }
-                while( tmp != tmp2 );
+                while( current != previous );
             }
             remove
             {
-                VrmlEventHandler tmp = this.vrmlEventHandlers_;
-                VrmlEventHandler tmp2;
+                VrmlEventHandler current = this.vrmlEventHandlers_;
+                VrmlEventHandler previous;
 
                 do
                 {
-                    tmp2 = tmp;
-                    tmp = System.Threading.Interlocked.CompareExchange( ref this.vrmlEventHandlers_, (VrmlEventHandler) Delegate.Remove( tmp2, value ), tmp );
+                    previous = current;
+                    current = System.Threading.Interlocked.CompareExchange( ref this.vrmlEventHandlers_, (VrmlEventHandler) Delegate.Remove( previous, value ), current );
                 }
-                while( tmp != tmp2 );
+                while( current != previous );
             }
         }
 
@@ -142,27 +142,27 @@ namespace InstantReality.Vrml.EAI.Local.Field
         {
             add
             {
-                VrmlEventDelegate tmp = this.onEventDelegates_;
-                VrmlEventDelegate tmp2;
+                VrmlEventDelegate current = this.onEventDelegates_;
+                VrmlEventDelegate previous;
 
                 do
                 {
-                    tmp2 = tmp;
-                    tmp = System.Threading.Interlocked.CompareExchange(ref this.onEventDelegates_, (VrmlEventDelegate) Delegate.Combine( tmp2, value ), tmp );
+                    previous = current;
+                    current = System.Threading.Interlocked.CompareExchange(ref this.onEventDelegates_, (VrmlEventDelegate) Delegate.Combine( previous, value ), current );
                 }
-                while( tmp != tmp2 );
+                while( current != previous );
             }
             remove
             {
-                VrmlEventDelegate tmp = this.onEventDelegates_;
-                VrmlEventDelegate tmp2;
+                VrmlEventDelegate current = this.onEventDelegates_;
+                VrmlEventDelegate previous;
 
                 do
                 {
-                    tmp2 = tmp;
-                    tmp = System.Threading.Interlocked.CompareExchange(ref this.onEventDelegates_, (VrmlEventDelegate) Delegate.Remove( tmp2, value ), tmp );
+                    previous = current;
+                    current = System.Threading.Interlocked.CompareExchange(ref this.onEventDelegates_, (VrmlEventDelegate) Delegate.Remove( previous, value ), current );
                 }
-                while( tmp != tmp2 );
+                while( current != previous );
             }
         }
 
@@ -222,25 +222,25 @@ namespace InstantReality.Vrml.EAI.Local.Field
                 throw new global::Vrml.EAI.Field.InvalidEventOutException( );
 
             int count;
-            IntPtr tab;
+            IntPtr nodePointers;
 
             // The engine returns count and a native array of count node pointers. The caller owns
             // that array and must hand it back through internal_Free.
-            internal_GetValue( this.field_, out count, out tab );
+            internal_GetValue( this.field_, out count, out nodePointers );
 
-            Node[] nss = new Node[ count ];
+            Node[] nodes = new Node[ count ];
 
             for( int i = 0; i < count; ++i )
             {
                 // Entries are pointer-sized, so entry i starts at byte IntPtr.Size * i. In a
                 // 64-bit process, entry 3 is at byte 24.
-                IntPtr ptr = Marshal.ReadIntPtr( tab, IntPtr.Size * i );
-                nss[ i ]   = this.node_.browser_.AcquireNode( ptr );
+                IntPtr ptr = Marshal.ReadIntPtr( nodePointers, IntPtr.Size * i );
+                nodes[ i ]   = this.node_.browser_.AcquireNode( ptr );
             }
 
-            internal_Free( tab );
+            internal_Free( nodePointers );
 
-            return nss;
+            return nodes;
         }
 
         /// <summary>
@@ -253,22 +253,22 @@ namespace InstantReality.Vrml.EAI.Local.Field
                 throw new global::Vrml.EAI.Field.InvalidEventOutException( );
 
             int count;
-            IntPtr tab;
+            IntPtr nodePointers;
 
-            internal_GetValue( this.field_, out count, out tab );
+            internal_GetValue( this.field_, out count, out nodePointers );
 
             // finally frees the native array even when result is too short and a write throws.
             try
             {
                 for( int i = 0; i < count; ++i )
                 {
-                    IntPtr    ptr = Marshal.ReadIntPtr( tab, IntPtr.Size * i );
+                    IntPtr    ptr = Marshal.ReadIntPtr( nodePointers, IntPtr.Size * i );
                     result[ i ]   = this.node_.browser_.AcquireNode( ptr );
                 }
             }
             finally
             {
-                internal_Free( tab );
+                internal_Free( nodePointers );
             }
         }
 

@@ -92,27 +92,27 @@ namespace InstantReality.Vrml.EAI.Local.Field
             {
                 // This is a lock-free combine. It retries until no other thread has replaced the
                 // list between the read and the exchange.
-                VrmlEventHandler tmp = this.vrmlEventHandlers_;
-                VrmlEventHandler tmp2;
+                VrmlEventHandler current = this.vrmlEventHandlers_;
+                VrmlEventHandler previous;
 
                 do
                 {
-                    tmp2 = tmp;
-                    tmp = System.Threading.Interlocked.CompareExchange( ref this.vrmlEventHandlers_, (VrmlEventHandler) Delegate.Combine( tmp2, value ), tmp );
+                    previous = current;
+                    current = System.Threading.Interlocked.CompareExchange( ref this.vrmlEventHandlers_, (VrmlEventHandler) Delegate.Combine( previous, value ), current );
                 }
-                while( tmp != tmp2 );
+                while( current != previous );
             }
             remove
             {
-                VrmlEventHandler tmp = this.vrmlEventHandlers_;
-                VrmlEventHandler tmp2;
+                VrmlEventHandler current = this.vrmlEventHandlers_;
+                VrmlEventHandler previous;
 
                 do
                 {
-                    tmp2 = tmp;
-                    tmp = System.Threading.Interlocked.CompareExchange( ref this.vrmlEventHandlers_, (VrmlEventHandler) Delegate.Remove( tmp2, value ), tmp );
+                    previous = current;
+                    current = System.Threading.Interlocked.CompareExchange( ref this.vrmlEventHandlers_, (VrmlEventHandler) Delegate.Remove( previous, value ), current );
                 }
-                while( tmp != tmp2 );
+                while( current != previous );
             }
         }
 
@@ -142,27 +142,27 @@ namespace InstantReality.Vrml.EAI.Local.Field
         {
             add
             {
-                VrmlEventDelegate tmp = this.onEventDelegates_;
-                VrmlEventDelegate tmp2;
+                VrmlEventDelegate current = this.onEventDelegates_;
+                VrmlEventDelegate previous;
 
                 do
                 {
-                    tmp2 = tmp;
-                    tmp = System.Threading.Interlocked.CompareExchange(ref this.onEventDelegates_, (VrmlEventDelegate) Delegate.Combine( tmp2, value ), tmp );
+                    previous = current;
+                    current = System.Threading.Interlocked.CompareExchange(ref this.onEventDelegates_, (VrmlEventDelegate) Delegate.Combine( previous, value ), current );
                 }
-                while( tmp != tmp2 );
+                while( current != previous );
             }
             remove
             {
-                VrmlEventDelegate tmp = this.onEventDelegates_;
-                VrmlEventDelegate tmp2;
+                VrmlEventDelegate current = this.onEventDelegates_;
+                VrmlEventDelegate previous;
 
                 do
                 {
-                    tmp2 = tmp;
-                    tmp = System.Threading.Interlocked.CompareExchange(ref this.onEventDelegates_, (VrmlEventDelegate) Delegate.Remove( tmp2, value ), tmp );
+                    previous = current;
+                    current = System.Threading.Interlocked.CompareExchange(ref this.onEventDelegates_, (VrmlEventDelegate) Delegate.Remove( previous, value ), current );
                 }
-                while( tmp != tmp2 );
+                while( current != previous );
             }
         }
 
@@ -264,14 +264,14 @@ namespace InstantReality.Vrml.EAI.Local.Field
             int size = internal_GetSize( this.field_ );
             // One scratch array is reused for every rotation and then copied out, so value itself
             // is never handed to the engine.
-            float[] aux = new float[ 4 ];
+            float[] rotation = new float[ 4 ];
             for( int i = 0, j = 0; i < size; ++i )
             {
-                internal_Get1Value( this.field_, i, aux );
-                value[ j++ ] = aux[ 0 ];
-                value[ j++ ] = aux[ 1 ];
-                value[ j++ ] = aux[ 2 ];
-                value[ j++ ] = aux[ 3 ];
+                internal_Get1Value( this.field_, i, rotation );
+                value[ j++ ] = rotation[ 0 ];
+                value[ j++ ] = rotation[ 1 ];
+                value[ j++ ] = rotation[ 2 ];
+                value[ j++ ] = rotation[ 3 ];
             }
         }
 

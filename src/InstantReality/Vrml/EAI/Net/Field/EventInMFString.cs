@@ -61,15 +61,15 @@ internal sealed class EventInMFString : global::Vrml.EAI.Field.EventInMFString {
 
     public override void Set1Value(int index, String value) {
 	try {
-	    byte[] s = Encoding.UTF8.GetBytes(value);
+	    byte[] bytes = Encoding.UTF8.GetBytes(value);
 	    SetValueRequest setValueRequest = browser_.GetSetValueRequest();
 	    lock (setValueRequest) {
 		BigEndianBinaryWriter valueWriter =
 		    setValueRequest.AddValue(handle_, index);
 		// The payload is a 4-byte length plus the UTF-8 bytes.
-		valueWriter.Write((ushort)(4+s.Length));
-		valueWriter.Write(s.Length);
-		valueWriter.Write(s);
+		valueWriter.Write((ushort)(4+bytes.Length));
+		valueWriter.Write(bytes.Length);
+		valueWriter.Write(bytes);
 		browser_.SendFieldValues();
 	    }
 	} catch (IOException e) {

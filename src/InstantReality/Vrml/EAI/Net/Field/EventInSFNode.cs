@@ -35,8 +35,7 @@ internal class EventInSFNode : global::Vrml.EAI.Field.EventInSFNode {
       if (node == null) {
         value = 0;
       } else {
-        Node n = (Node)node;
-        value = n.Handle;
+        value = ((Node)node).Handle;
         // Handle 0 is reserved for null, so a node object that has handle 0 is rejected rather
         // than clearing the field by accident.
         if (value == 0) {

@@ -46,9 +46,9 @@ internal sealed class EventOutMFColor : global::Vrml.EAI.Field.EventOutMFColor {
       float[][] col = new float[size][];
       for (int i = 0; i < size; i++) {
 	col[i] = new float[3];
-	col[i][0] = (float)reader.ReadSingle();
-	col[i][1] = (float)reader.ReadSingle();
-	col[i][2] = (float)reader.ReadSingle();
+	col[i][0] = reader.ReadSingle();
+	col[i][1] = reader.ReadSingle();
+	col[i][2] = reader.ReadSingle();
       }
       return col;
     } catch (System.IO.IOException e) {
@@ -66,9 +66,9 @@ internal sealed class EventOutMFColor : global::Vrml.EAI.Field.EventOutMFColor {
       int size = reader.ReadInt32();
       for (int i = 0; i < size; i++)
       {
-	vec[i][0] = (float)reader.ReadSingle();
-	vec[i][1] = (float)reader.ReadSingle();
-	vec[i][2] = (float)reader.ReadSingle();
+	vec[i][0] = reader.ReadSingle();
+	vec[i][1] = reader.ReadSingle();
+	vec[i][2] = reader.ReadSingle();
       }
     } catch (System.IO.IOException e) {
       throw new global::Vrml.EAI.ConnectionException(e.Message);
@@ -86,9 +86,9 @@ internal sealed class EventOutMFColor : global::Vrml.EAI.Field.EventOutMFColor {
       int index = 0; 
       for (int i = 0; i < size; i++)
       {
-	vec[index++] = (float)reader.ReadSingle();
-	vec[index++] = (float)reader.ReadSingle();
-	vec[index++] = (float)reader.ReadSingle();
+	vec[index++] = reader.ReadSingle();
+	vec[index++] = reader.ReadSingle();
+	vec[index++] = reader.ReadSingle();
       }
     } catch (System.IO.IOException e) {
       throw new global::Vrml.EAI.ConnectionException(e.Message);
@@ -103,9 +103,9 @@ internal sealed class EventOutMFColor : global::Vrml.EAI.Field.EventOutMFColor {
       System.IO.MemoryStream stream = new System.IO.MemoryStream(bytes);
       Hermes.BigEndianBinaryReader reader = new Hermes.BigEndianBinaryReader (stream);
       float[] col = new float[3];
-      col[0] = (float)reader.ReadSingle();
-      col[1] = (float)reader.ReadSingle();
-      col[2] = (float)reader.ReadSingle();
+      col[0] = reader.ReadSingle();
+      col[1] = reader.ReadSingle();
+      col[2] = reader.ReadSingle();
       return col;
     } catch (System.IO.IOException e) {
       throw new global::Vrml.EAI.ConnectionException(e.Message);
@@ -118,9 +118,9 @@ internal sealed class EventOutMFColor : global::Vrml.EAI.Field.EventOutMFColor {
       if (bytes == null) throw new IndexOutOfRangeException();
       System.IO.MemoryStream stream  = new System.IO.MemoryStream(bytes);
       Hermes.BigEndianBinaryReader reader = new Hermes.BigEndianBinaryReader (stream);
-      col[0] = (float)reader.ReadSingle();
-      col[1] = (float)reader.ReadSingle();
-      col[2] = (float)reader.ReadSingle();
+      col[0] = reader.ReadSingle();
+      col[1] = reader.ReadSingle();
+      col[2] = reader.ReadSingle();
     } catch (System.IO.IOException e) {
       throw new global::Vrml.EAI.ConnectionException(e.Message);
     }

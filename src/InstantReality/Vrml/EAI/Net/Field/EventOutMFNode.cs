@@ -164,22 +164,21 @@ namespace InstantReality.Vrml.EAI.Net.Field
 				byte[] b = browser_.GetFieldValue(handle_);
 				MemoryStream ms = new MemoryStream(b);
 				BigEndianBinaryReader r = new BigEndianBinaryReader(ms);
-				// Each entry is a big-endian Int32 node type; type 0 is a null entry with no
-				// further bytes, otherwise an Int32 length and that many UTF-8 name bytes follow.
+				// Each entry is a big-endian Int32 node handle; handle 0 is a null entry with no
+				// further bytes, otherwise an Int32 length and that many UTF-8 type-name bytes follow.
 				// Entries thus vary in size, so they must be read strictly in order.
 				int numElements = r.ReadInt32();
 				global::Vrml.EAI.Node[] result = new global::Vrml.EAI.Node[numElements];
 				for( int i=0; i<numElements;i++ )
 				{
-					int nodeType = r.ReadInt32();
-					if( nodeType == 0 ) // null
+					int nodeHandle = r.ReadInt32();
+					if( nodeHandle == 0 ) // null
 					{
 						result[i] = null;
 					} else {
-						int nameLen = r.ReadInt32();
-						byte[] array = r.ReadBytes(nameLen);
-						String name = System.Text.Encoding.UTF8.GetString(array);
-						result[i] = browser_.AcquireNode(nodeType, name);
+						int typeLength = r.ReadInt32();
+						String nodeType = System.Text.Encoding.UTF8.GetString(r.ReadBytes(typeLength));
+						result[i] = browser_.AcquireNode(nodeHandle, nodeType);
 					}
 				}
 				return result;
@@ -204,15 +203,14 @@ namespace InstantReality.Vrml.EAI.Net.Field
 				int numElements = r.ReadInt32();
 				for( int i=0; i<numElements;i++ )
 				{
-					int nodeType = r.ReadInt32();
-					if( nodeType == 0 ) // null
+					int nodeHandle = r.ReadInt32();
+					if( nodeHandle == 0 ) // null
 					{
 						nodes[i] = null;
 					} else {
-						int nameLen = r.ReadInt32();
-						byte[] array = r.ReadBytes(nameLen);
-						String name = System.Text.Encoding.UTF8.GetString(array);
-						nodes[i] = browser_.AcquireNode(nodeType, name);
+						int typeLength = r.ReadInt32();
+						String nodeType = System.Text.Encoding.UTF8.GetString(r.ReadBytes(typeLength));
+						nodes[i] = browser_.AcquireNode(nodeHandle, nodeType);
 					}
 				}
 			}
@@ -234,18 +232,17 @@ namespace InstantReality.Vrml.EAI.Net.Field
                 }
                 MemoryStream ms = new MemoryStream(b);
                 BigEndianBinaryReader r = new BigEndianBinaryReader(ms);
-                // Same per-entry layout as in the full read: type 0 means a null node.
-                int nodeType = r.ReadInt32();
-                if (nodeType == 0) // null
+                // Same per-entry layout as in the full read: handle 0 means a null node.
+                int nodeHandle = r.ReadInt32();
+                if (nodeHandle == 0) // null
                 {
                     return null;
                 }
                 else
                 {
-                    int nameLen = r.ReadInt32();
-                    byte[] array = r.ReadBytes(nameLen);
-                    String name = System.Text.Encoding.UTF8.GetString(array);
-                    return browser_.AcquireNode(nodeType, name);
+                    int typeLength = r.ReadInt32();
+                    String nodeType = System.Text.Encoding.UTF8.GetString(r.ReadBytes(typeLength));
+                    return browser_.AcquireNode(nodeHandle, nodeType);
                 }
             }
             catch (IOException e)

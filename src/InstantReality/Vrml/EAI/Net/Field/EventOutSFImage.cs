@@ -83,7 +83,7 @@ namespace InstantReality.Vrml.EAI.Net.Field
 				MemoryStream ms   = new MemoryStream(data);
 				BigEndianBinaryReader reader = new BigEndianBinaryReader(ms);
 
-				return (int) reader.ReadInt32();
+				return reader.ReadInt32();
 			} catch (IOException e) {
 				throw new global::Vrml.EAI.ConnectionException(e.Message);
 			}
@@ -97,7 +97,7 @@ namespace InstantReality.Vrml.EAI.Net.Field
 				MemoryStream ms   = new MemoryStream(data);
 				BigEndianBinaryReader reader = new BigEndianBinaryReader(ms);
 
-				return (int) reader.ReadInt32();
+				return reader.ReadInt32();
 			} catch (IOException e) {
 				throw new global::Vrml.EAI.ConnectionException(e.Message);
 			}
@@ -111,7 +111,7 @@ namespace InstantReality.Vrml.EAI.Net.Field
 				MemoryStream ms   = new MemoryStream(data);
 				BigEndianBinaryReader reader = new BigEndianBinaryReader(ms);
 
-				return (int) reader.ReadInt32();
+				return reader.ReadInt32();
 			} catch ( IOException e) {
 				throw new global::Vrml.EAI.ConnectionException(e.Message);
 			}
@@ -129,10 +129,10 @@ namespace InstantReality.Vrml.EAI.Net.Field
 				// then two bytes, before the pixel data.
 				int width      = reader.ReadUInt16();
 				int height     = reader.ReadUInt16();
-				int components = reader.ReadUInt16();
-				// depth is the number of bytes per pixel; each pixel is packed from that many
+				int depth      = reader.ReadUInt16();
+				// components is the number of bytes per pixel; each pixel is packed from that many
 				// bytes with the first byte most significant.
-				int depth      = reader.ReadByte();
+				int components = reader.ReadByte();
 				int unknown    = reader.ReadByte();
 
 				// Pixel count comes only from width and height; for example 4 by 2 gives 8 pixels.
@@ -143,9 +143,9 @@ namespace InstantReality.Vrml.EAI.Net.Field
 				for (int i = 0; i < count; i++)
 				{
 					int pixel = 0;
-					for (int j = 0; j < depth; j++)
+					for (int j = 0; j < components; j++)
 					{
-						// With depth 3 and bytes 0x12, 0x34, 0x56 the pixel becomes 0x123456.
+						// With 3 components and bytes 0x12, 0x34, 0x56 the pixel becomes 0x123456.
 						pixel <<= 8;
 						pixel |= reader.ReadByte() & 0xff;
 					}
@@ -171,8 +171,8 @@ namespace InstantReality.Vrml.EAI.Net.Field
 
 				int width      = reader.ReadUInt16();
 				int height     = reader.ReadUInt16();
-				int components = reader.ReadUInt16();
-				int depth      = reader.ReadByte();
+				int depth      = reader.ReadUInt16();
+				int components = reader.ReadByte();
 				int unknown    = reader.ReadByte();
 
 				int count = width*height;
@@ -181,7 +181,7 @@ namespace InstantReality.Vrml.EAI.Net.Field
 				for (int i = 0; i < count; i++)
 				{
 					int pixel = 0;
-					for (int j = 0; j < depth; j++)
+					for (int j = 0; j < components; j++)
 					{
 						pixel <<= 8;
 						pixel |= reader.ReadByte() & 0xff;

@@ -227,15 +227,15 @@ namespace InstantReality.Vrml.EAI.Net.Field
                 else
                 {
                     Int32   lLength;
-                    Byte[]  lByteName;
-                    String  lNodeName;
+                    Byte[]  lTypeBytes;
+                    String  lNodeType;
 
-                    // The node name is sent as a big-endian length prefix followed by that many
+                    // The node type name is sent as a big-endian length prefix followed by that many
                     // UTF-8 bytes. For example, length 4 is followed by 4 name bytes.
                     lLength = lDataStream.ReadInt32();
-                    lByteName = lDataStream.ReadBytes(lLength);
-                    lNodeName = Encoding.UTF8.GetString(lByteName);
-                    lReturn = this.browser_.AcquireNode(lId, lNodeName);
+                    lTypeBytes = lDataStream.ReadBytes(lLength);
+                    lNodeType = Encoding.UTF8.GetString(lTypeBytes);
+                    lReturn = this.browser_.AcquireNode(lId, lNodeType);
                 }
             }
             catch (IOException ex)

@@ -86,17 +86,17 @@ namespace InstantReality.Vrml.EAI.Net.Field
 			   // length and that many UTF-8 bytes. The count sizes the result, so a count of zero
 			   // returns an empty array.
 			   int size = br.ReadInt32 ();
-			   String[] string_ = new String [size];
+			   String[] result = new String [size];
             for (int i=0; i<size; ++i) {
               // Each length prefix covers only its own string's bytes. Reading them all in
               // sequence keeps the stream aligned for the next prefix.
               int stringSize = br.ReadInt32 ();
               byte[] bytes = br.ReadBytes (stringSize);
 
-              string_[i] = Encoding.UTF8.GetString (bytes);
+              result[i] = Encoding.UTF8.GetString (bytes);
             }
 			   
-            return string_;
+            return result;
          }
          catch (System.IO.IOException ex) {
 		      throw new global::Vrml.EAI.ConnectionException (ex.Message);
@@ -272,12 +272,12 @@ namespace InstantReality.Vrml.EAI.Net.Field
 			   // Layout: an Int32 count followed by that many big-endian 8-byte doubles. For
 			   // example, a count of 2 means 4 + 16 = 20 bytes.
 			   int size = br.ReadInt32 ();
-			   Double[] double_ = new Double [size];
+			   Double[] result = new Double [size];
             for (int i=0; i<size; ++i) {
-              double_[i] = br.ReadDouble ();
+              result[i] = br.ReadDouble ();
             }
 			   
-            return double_;
+            return result;
          }
          catch (System.IO.IOException ex) {
 		      throw new global::Vrml.EAI.ConnectionException (ex.Message);
