@@ -10,7 +10,7 @@ using Vrml.EAI.Field;
 namespace Example
 {
 	/// <summary>
-	/// Runs the library's jobs against the player: networked through BrowserFactory, and
+	/// Runs the library's calls against the player: networked through BrowserFactory, and
 	/// in-process through a browser pointer of the native library, as a hosting player would.
 	/// Usage: Example PORT [scene-file]
 	/// </summary>

@@ -1,8 +1,9 @@
 /* A stand-in for the player's native library dotNET_link, used by the in-process mode
  * (InstantReality.Vrml.EAI.Local): not the player, no renderer. It keeps a scene of nodes and
- * typed field values in memory, parses the plain scene-text subset of stand-ins.md, notifies
- * listeners and carries values along routes. Strings are UTF-16 (char16_t). stub_CreateBrowser
- * is its own export, for the host's part: it gives a new browser with an empty scene. */
+ * typed field values in memory, parses the plain scene-text subset that stubs/player reads,
+ * notifies listeners and carries values along routes. Strings are UTF-16 (char16_t).
+ * stub_CreateBrowser is its own export, for the host's part: it gives a new browser with an empty
+ * scene. */
 #include <pthread.h>
 #include <stdint.h>
 #include <stdio.h>

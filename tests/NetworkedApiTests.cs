@@ -5,11 +5,11 @@ using Xunit;
 namespace InstantReality.NET.Tests
 {
 	/// <summary>
-	/// The jobs in networked mode, against the stand-in player.
+	/// The API tests in networked mode, against the stand-in player.
 	/// </summary>
-	public class NetworkedJobTests : JobTests, IClassFixture<PlayerFixture>
+	public class NetworkedApiTests : ApiTests, IClassFixture<PlayerFixture>
 	{
-		public NetworkedJobTests(PlayerFixture fixture)
+		public NetworkedApiTests(PlayerFixture fixture)
 			: base(BrowserFactory.GetBrowser(IPAddress.Loopback, fixture.Port))
 		{
 		}

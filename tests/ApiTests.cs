@@ -9,16 +9,16 @@ using Xunit;
 namespace InstantReality.NET.Tests
 {
 	/// <summary>
-	/// The jobs of the library, run through the public API on a browser of either mode. Each mode
+	/// The library's public API, run on a browser of either mode. Each mode
 	/// derives a class that hands in its own browser; the scene is tests/data/scene.wrl.
 	/// </summary>
-	public abstract class JobTests : IDisposable
+	public abstract class ApiTests : IDisposable
 	{
 		protected readonly Browser browser_;
 		// Held for the whole test: the in-process mode disposes a node's fields with its last wrapper.
 		protected readonly Node all_;
 
-		protected JobTests(Browser browser)
+		protected ApiTests(Browser browser)
 		{
 			browser_ = browser;
 			browser_.LoadURL(new string[] { TestData.Path("scene.wrl") }, null);
@@ -72,7 +72,7 @@ namespace InstantReality.NET.Tests
 		}
 
 		[Fact]
-		public void Job02_BrowserInformation()
+		public void BrowserInformation()
 		{
 			Assert.False(string.IsNullOrEmpty(browser_.Name));
 			Assert.False(string.IsNullOrEmpty(browser_.Version));
@@ -83,7 +83,7 @@ namespace InstantReality.NET.Tests
 		}
 
 		[Fact]
-		public void Job03_LoadAWorld()
+		public void LoadAWorld()
 		{
 			List<int> actions = WatchBrowser();
 			browser_.LoadURL(new string[] { TestData.Path("child.wrl") }, null);
@@ -99,7 +99,7 @@ namespace InstantReality.NET.Tests
 		}
 
 		[Fact]
-		public void Job04_CreateNodes()
+		public void CreateNodes()
 		{
 			Node[] nodes = browser_.CreateVrmlFromString("DEF A Shape { exposedField SFInt32 count } Box { }");
 			Assert.Equal(2, nodes.Length);
@@ -119,7 +119,7 @@ namespace InstantReality.NET.Tests
 		}
 
 		[Fact]
-		public void Job05_LookUpANode()
+		public void LookUpANode()
 		{
 			Node one = browser_.GetNode("ALL");
 			Node two = browser_.GetNode("ALL");
@@ -132,7 +132,7 @@ namespace InstantReality.NET.Tests
 		}
 
 		[Fact]
-		public void Job06_GetANodesFields()
+		public void GetANodesFields()
 		{
 			Node all = browser_.GetNode("ALL");
 			((EventInSFFloat)all.GetEventIn("set_sffloat")).SetValue(2.5f);
@@ -152,7 +152,7 @@ namespace InstantReality.NET.Tests
 		}
 
 		[Fact]
-		public void Job07_SendValues_EveryTypeRoundTrips()
+		public void SendValues_EveryTypeRoundTrips()
 		{
 			Node target = browser_.GetNode("TARGET");
 			Node group = browser_.GetNode("GROUP");
@@ -214,7 +214,7 @@ namespace InstantReality.NET.Tests
 		}
 
 		[Fact]
-		public void Job07_SendValues_Set1ValueWritesOneElement()
+		public void SendValues_Set1ValueWritesOneElement()
 		{
 			Node target = browser_.GetNode("TARGET");
 			Node group = browser_.GetNode("GROUP");
@@ -250,7 +250,7 @@ namespace InstantReality.NET.Tests
 		}
 
 		[Fact]
-		public void Job08_ReadValues()
+		public void ReadValues()
 		{
 			((EventInMFVec3f)In("mfvec3f")).SetValue(new float[][] { new float[] { 1f, 2f, 3f }, new float[] { 4f, 5f, 6f } });
 			((EventInMFInt32)In("mfint32")).SetValue(new int[] { 4, 5, 6 });
@@ -290,7 +290,7 @@ namespace InstantReality.NET.Tests
 		}
 
 		[Fact]
-		public void Job09_WatchAnEventOut()
+		public void WatchAnEventOut()
 		{
 			EventInSFInt32 input = (EventInSFInt32)In("sfint32");
 			EventOut output = Out("sfint32_changed");
@@ -318,7 +318,7 @@ namespace InstantReality.NET.Tests
 		}
 
 		[Fact]
-		public void Job10_Routes()
+		public void Routes()
 		{
 			Node target = browser_.GetNode("TARGET");
 			EventInSFFloat source = (EventInSFFloat)In("set_sffloat");
@@ -338,7 +338,7 @@ namespace InstantReality.NET.Tests
 		}
 
 		[Fact]
-		public void Job11_BatchUpdates()
+		public void BatchUpdates()
 		{
 			browser_.BeginUpdate();
 			((EventInSFInt32)In("sfint32")).SetValue(11);
@@ -349,7 +349,7 @@ namespace InstantReality.NET.Tests
 		}
 
 		[Fact]
-		public void Job12_BrowserEvents()
+		public void BrowserEvents()
 		{
 			List<int> actions = WatchBrowser();
 			List<int> old = new List<int>();
@@ -365,7 +365,7 @@ namespace InstantReality.NET.Tests
 		}
 
 		[Fact]
-		public void Job13_Dispose()
+		public void DisposeNodeAndBrowser()
 		{
 			Node node = browser_.GetNode("ALL");
 			node.Dispose();
