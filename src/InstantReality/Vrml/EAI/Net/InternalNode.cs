@@ -48,83 +48,83 @@ internal sealed class InternalNode {
 		    ("Unknown field type \""+reply.DataType+'"');
 	    }
 	    switch ((int)typeIdentifier) {
-	    case (int)DataType.SFBool:
+	    case DataType.SFBool:
 		res = new InstantReality.Vrml.EAI.Net.Field.EventInSFBool
 		    (browser_, reply.Handle);
 		break;
-	    case (int)DataType.SFColor:
+	    case DataType.SFColor:
 		res = new InstantReality.Vrml.EAI.Net.Field.EventInSFColor
 		    (browser_, reply.Handle);
 		break;
-	    case (int)DataType.SFFloat:
+	    case DataType.SFFloat:
 		res = new InstantReality.Vrml.EAI.Net.Field.EventInSFFloat
 		    (browser_, reply.Handle);
 		break;
-	    case (int)DataType.SFImage:
+	    case DataType.SFImage:
 		res = new InstantReality.Vrml.EAI.Net.Field.EventInSFImage
 		    (browser_, reply.Handle);
 		break;
-	    case (int)DataType.SFInt32:
+	    case DataType.SFInt32:
 		res = new InstantReality.Vrml.EAI.Net.Field.EventInSFInt32
 		    (browser_, reply.Handle);
 		break;
-	    case (int)DataType.SFNode:
+	    case DataType.SFNode:
 		res = new InstantReality.Vrml.EAI.Net.Field.EventInSFNode
 		    (browser_, reply.Handle);
 		break;
-	    case (int)DataType.SFRotation:
+	    case DataType.SFRotation:
 		res = new InstantReality.Vrml.EAI.Net.Field.EventInSFRotation
 		    (browser_, reply.Handle);
 		break;
-	    case (int)DataType.SFString:
+	    case DataType.SFString:
 		res = new InstantReality.Vrml.EAI.Net.Field.EventInSFString
 		    (browser_, reply.Handle);
 		break;
-	    case (int)DataType.SFTime:
+	    case DataType.SFTime:
 		res = new InstantReality.Vrml.EAI.Net.Field.EventInSFTime
 		    (browser_, reply.Handle);
 		break;
-	    case (int)DataType.SFVec2f:
+	    case DataType.SFVec2f:
 		res = new InstantReality.Vrml.EAI.Net.Field.EventInSFVec2f
 		    (browser_, reply.Handle);
 		break;
-	    case (int)DataType.SFVec3f:
+	    case DataType.SFVec3f:
 		res = new InstantReality.Vrml.EAI.Net.Field.EventInSFVec3f
 		    (browser_, reply.Handle);
 		break;
-	    case (int)DataType.MFColor:
+	    case DataType.MFColor:
 		res = new InstantReality.Vrml.EAI.Net.Field.EventInMFColor
 		    (browser_, reply.Handle);
 		break;
-	    case (int)DataType.MFFloat:
+	    case DataType.MFFloat:
 		res = new InstantReality.Vrml.EAI.Net.Field.EventInMFFloat
 		    (browser_, reply.Handle);
 		break;
-	    case (int)DataType.MFInt32:
+	    case DataType.MFInt32:
 		res = new InstantReality.Vrml.EAI.Net.Field.EventInMFInt32
 		    (browser_, reply.Handle);
 		break;
-	    case (int)DataType.MFNode:
+	    case DataType.MFNode:
 		res = new InstantReality.Vrml.EAI.Net.Field.EventInMFNode
 		    (browser_, reply.Handle);
 		break;
-	    case (int)DataType.MFRotation:
+	    case DataType.MFRotation:
 		res = new InstantReality.Vrml.EAI.Net.Field.EventInMFRotation
 		    (browser_, reply.Handle);
 		break;
-	    case (int)DataType.MFString:
+	    case DataType.MFString:
 		res = new InstantReality.Vrml.EAI.Net.Field.EventInMFString
 		    (browser_, reply.Handle);
 		break;
-	    case (int)DataType.MFTime:
+	    case DataType.MFTime:
 		res = new InstantReality.Vrml.EAI.Net.Field.EventInMFTime
 		    (browser_, reply.Handle);
 		break;
-	    case (int)DataType.MFVec2f:
+	    case DataType.MFVec2f:
 		res = new InstantReality.Vrml.EAI.Net.Field.EventInMFVec2f
 		    (browser_, reply.Handle);
 		break;
-	    case (int)DataType.MFVec3f:
+	    case DataType.MFVec3f:
 		res = new InstantReality.Vrml.EAI.Net.Field.EventInMFVec3f
 		    (browser_, reply.Handle);
 		break;
@@ -178,83 +178,83 @@ internal sealed class InternalNode {
 		    ("Unknown field type \""+reply.DataType+'"');
 	    }
 	    switch ((int)typeIdentifier) {
-	    case (int)DataType.SFBool:
+	    case DataType.SFBool:
 		res = new InstantReality.Vrml.EAI.Net.Field.EventOutSFBool
 		    (browser_, reply.Handle);
 		break;
-	    case (int)DataType.SFColor:
+	    case DataType.SFColor:
 		res = new InstantReality.Vrml.EAI.Net.Field.EventOutSFColor
 		    (browser_, reply.Handle);
 		break;
-	    case (int)DataType.SFFloat:
+	    case DataType.SFFloat:
 		res = new InstantReality.Vrml.EAI.Net.Field.EventOutSFFloat
 		    (browser_, reply.Handle);
 		break;
-	    case (int)DataType.SFImage:
+	    case DataType.SFImage:
 		res = new InstantReality.Vrml.EAI.Net.Field.EventOutSFImage
 		    (browser_, reply.Handle);
 		break;
-	    case (int)DataType.SFInt32:
+	    case DataType.SFInt32:
 		res = new InstantReality.Vrml.EAI.Net.Field.EventOutSFInt32
 		    (browser_, reply.Handle);
 		break;
-	    case (int)DataType.SFNode:
+	    case DataType.SFNode:
 		res = new InstantReality.Vrml.EAI.Net.Field.EventOutSFNode
 		    (browser_, reply.Handle);
 		break;
-	    case (int)DataType.SFRotation:
+	    case DataType.SFRotation:
 		res = new InstantReality.Vrml.EAI.Net.Field.EventOutSFRotation
 		    (browser_, reply.Handle);
 		break;
-	    case (int)DataType.SFString:
+	    case DataType.SFString:
 		res = new InstantReality.Vrml.EAI.Net.Field.EventOutSFString
 		    (browser_, reply.Handle);
 		break;
-	    case (int)DataType.SFTime:
+	    case DataType.SFTime:
 		res = new InstantReality.Vrml.EAI.Net.Field.EventOutSFTime
 		    (browser_, reply.Handle);
 		break;
-	    case (int)DataType.SFVec2f:
+	    case DataType.SFVec2f:
 		res = new InstantReality.Vrml.EAI.Net.Field.EventOutSFVec2f
 		    (browser_, reply.Handle);
 		break;
-	    case (int)DataType.SFVec3f:
+	    case DataType.SFVec3f:
 		res = new InstantReality.Vrml.EAI.Net.Field.EventOutSFVec3f
 		    (browser_, reply.Handle);
 		break;
-	    case (int)DataType.MFColor:
+	    case DataType.MFColor:
 		res = new InstantReality.Vrml.EAI.Net.Field.EventOutMFColor
 		    (browser_, reply.Handle);
 		break;
-	    case (int)DataType.MFFloat:
+	    case DataType.MFFloat:
 		res = new InstantReality.Vrml.EAI.Net.Field.EventOutMFFloat
 		    (browser_, reply.Handle);
 		break;
-	    case (int)DataType.MFInt32:
+	    case DataType.MFInt32:
 		res = new InstantReality.Vrml.EAI.Net.Field.EventOutMFInt32
 		    (browser_, reply.Handle);
 		break;
-	    case (int)DataType.MFNode:
+	    case DataType.MFNode:
 		res = new InstantReality.Vrml.EAI.Net.Field.EventOutMFNode
 		    (browser_, reply.Handle);
 		break;
-	    case (int)DataType.MFRotation:
+	    case DataType.MFRotation:
 		res = new InstantReality.Vrml.EAI.Net.Field.EventOutMFRotation
 		    (browser_, reply.Handle);
 		break;
-	    case (int)DataType.MFString:
+	    case DataType.MFString:
 		res = new InstantReality.Vrml.EAI.Net.Field.EventOutMFString
 		    (browser_, reply.Handle);
 		break;
-	    case (int)DataType.MFTime:
+	    case DataType.MFTime:
 		res = new InstantReality.Vrml.EAI.Net.Field.EventOutMFTime
 		    (browser_, reply.Handle);
 		break;
-	    case (int)DataType.MFVec2f:
+	    case DataType.MFVec2f:
 		res = new InstantReality.Vrml.EAI.Net.Field.EventOutMFVec2f
 		    (browser_, reply.Handle);
 		break;
-	    case (int)DataType.MFVec3f:
+	    case DataType.MFVec3f:
 		res = new InstantReality.Vrml.EAI.Net.Field.EventOutMFVec3f
 		    (browser_, reply.Handle);
 		break;
@@ -286,26 +286,26 @@ internal sealed class InternalNode {
 	// This maps the type name the viewer reports to the DataType switch above. A type added here
 	// also needs a case in both switches, or it falls through to the default and throws.
 	typeMap_ = new Hashtable();
-	typeMap_["SFBool"] = (int)DataType.SFBool;
-	typeMap_["SFColor"] = (int)DataType.SFColor;
-	typeMap_["SFFloat"] = (int)DataType.SFFloat;
-	typeMap_["SFImage"] = (int)DataType.SFImage;
-	typeMap_["SFInt32"] = (int)DataType.SFInt32;
-	typeMap_["SFNode"] = (int)DataType.SFNode;
-	typeMap_["SFRotation"] = (int)DataType.SFRotation;
-	typeMap_["SFString"] = (int)DataType.SFString;
-	typeMap_["SFTime"] = (int)DataType.SFTime;
-	typeMap_["SFVec2f"] = (int)DataType.SFVec2f;
-	typeMap_["SFVec3f"] = (int)DataType.SFVec3f;
-	typeMap_["MFColor"] = (int)DataType.MFColor;
-	typeMap_["MFFloat"] = (int)DataType.MFFloat;
-	typeMap_["MFInt32"] = (int)DataType.MFInt32;
-	typeMap_["MFNode"] = (int)DataType.MFNode;
-	typeMap_["MFRotation"] = (int)DataType.MFRotation;
-	typeMap_["MFString"] = (int)DataType.MFString;
-	typeMap_["MFTime"] = (int)DataType.MFTime;
-	typeMap_["MFVec2f"] = (int)DataType.MFVec2f;
-	typeMap_["MFVec3f"] = (int)DataType.MFVec3f;
+	typeMap_["SFBool"] = DataType.SFBool;
+	typeMap_["SFColor"] = DataType.SFColor;
+	typeMap_["SFFloat"] = DataType.SFFloat;
+	typeMap_["SFImage"] = DataType.SFImage;
+	typeMap_["SFInt32"] = DataType.SFInt32;
+	typeMap_["SFNode"] = DataType.SFNode;
+	typeMap_["SFRotation"] = DataType.SFRotation;
+	typeMap_["SFString"] = DataType.SFString;
+	typeMap_["SFTime"] = DataType.SFTime;
+	typeMap_["SFVec2f"] = DataType.SFVec2f;
+	typeMap_["SFVec3f"] = DataType.SFVec3f;
+	typeMap_["MFColor"] = DataType.MFColor;
+	typeMap_["MFFloat"] = DataType.MFFloat;
+	typeMap_["MFInt32"] = DataType.MFInt32;
+	typeMap_["MFNode"] = DataType.MFNode;
+	typeMap_["MFRotation"] = DataType.MFRotation;
+	typeMap_["MFString"] = DataType.MFString;
+	typeMap_["MFTime"] = DataType.MFTime;
+	typeMap_["MFVec2f"] = DataType.MFVec2f;
+	typeMap_["MFVec3f"] = DataType.MFVec3f;
     }
 
     /// <summary>
